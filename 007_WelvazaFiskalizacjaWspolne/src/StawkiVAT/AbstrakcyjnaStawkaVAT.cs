@@ -1,0 +1,9 @@
+using System;
+
+namespace Welvaza.Fiskalizacja.Wspolne.StawkiVAT
+{
+    [Serializable]
+    public abstract class AbstrakcyjnaStawkaVAT
+    {
+    }
+}
