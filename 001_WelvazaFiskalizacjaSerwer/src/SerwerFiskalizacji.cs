@@ -7,7 +7,6 @@ using Welvaza.Fiskalizacja.Serwer.ZadaniaFiskalizacji;
 using log4net;
 using Welvaza.Fiskalizacja.Serwer.StanyUrzadzeniaFiskalnego;
 using System.Runtime.Remoting.Lifetime;
-using Welvaza.Fiskalizacja.Wspolne.Sterowniki;
 
 
 namespace Welvaza.Fiskalizacja.Serwer
@@ -377,11 +376,11 @@ namespace Welvaza.Fiskalizacja.Serwer
 
         public bool PrzywrocPoBledzie(string nazwaUrzadzenia, string nazwaStanowiska)
         {
-            // True whenever the PrzywroconoObslugaDokumentu bit is set, regardless of any other
+            // True whenever the MoznaFiskalizowac bit is set, regardless of any other
             // bits in the result.
             return (PrzywrocPoBledzieEnum(nazwaUrzadzenia, nazwaStanowiska) &
-                WynikPrzywracaniaPoBledzie.PrzywroconoObslugaDokumentu) ==
-                WynikPrzywracaniaPoBledzie.PrzywroconoObslugaDokumentu;
+                WynikPrzywracaniaPoBledzie.MoznaFiskalizowac) ==
+                WynikPrzywracaniaPoBledzie.MoznaFiskalizowac;
         }
 
         public bool TestujSerwer()
@@ -473,8 +472,8 @@ namespace Welvaza.Fiskalizacja.Serwer
         {
             log.Info("Przywracanie po błędzie");
             UrzadzenieFiskalne urzadzenie = this.ZwrocUrzadzenie(nazwaUrzadzenia);
-            // BrakObslugiDokumentu is returned when there is no device to resume.
-            WynikPrzywracaniaPoBledzie wynik = WynikPrzywracaniaPoBledzie.BrakObslugiDokumentu;
+            // NieMoznaFiskalizowac is returned when there is no device to resume.
+            WynikPrzywracaniaPoBledzie wynik = WynikPrzywracaniaPoBledzie.NieMoznaFiskalizowac;
             if (urzadzenie != null)
             {
                 wynik = urzadzenie.WznowPoBledzie();

@@ -126,13 +126,13 @@ namespace Welvaza.Fiskalizacja.Serwer.StanyUrzadzeniaFiskalnego
         }
 
         /// <summary>
-        /// The device goes fatal only on an exact PrzywracanieNiemozliwe; any other result keeps
+        /// The device goes fatal only on an exact NieMoznaFiskalizowac; any other result keeps
         /// the state. Subclasses set their next state before calling this, so the fatal state wins.
         /// </summary>
         public virtual void BladBezobslugowy()
         {
             if (urzadzenie.SterownikFiskalizacji.SprawdzCzyMoznaFiskalizowac() ==
-                WynikPrzywracaniaPoBledzie.PrzywracanieNiemozliwe)
+                WynikPrzywracaniaPoBledzie.NieMoznaFiskalizowac)
             {
                 urzadzenie.Stan = new BladKrytycznyStanUrzadzeniaFiskalnego();
             }
@@ -143,7 +143,7 @@ namespace Welvaza.Fiskalizacja.Serwer.StanyUrzadzeniaFiskalnego
         /// </summary>
         public virtual WynikPrzywracaniaPoBledzie WznowPoBledzie()
         {
-            return WynikPrzywracaniaPoBledzie.PrzywracanieMozliwe;
+            return WynikPrzywracaniaPoBledzie.MoznaFiskalizowac;
         }
 
         public virtual void ZakonczFiskalizacje(int idParagonu, decimal wplaconaKwota, NumerIdentNabywcyFiskalizacja nrIdNabywcy)

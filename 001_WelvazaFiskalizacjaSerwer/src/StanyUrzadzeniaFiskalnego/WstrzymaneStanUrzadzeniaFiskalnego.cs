@@ -50,7 +50,7 @@ namespace Welvaza.Fiskalizacja.Serwer.StanyUrzadzeniaFiskalnego
             catch (Exception e)
             {
                 log.Warn("Nie udało się otworzyć portu przy wznowieniu", e);
-                return WynikPrzywracaniaPoBledzie.PrzywracanieNiemozliwe;
+                return WynikPrzywracaniaPoBledzie.NieMoznaFiskalizowac;
             }
 
             try
@@ -65,9 +65,9 @@ namespace Welvaza.Fiskalizacja.Serwer.StanyUrzadzeniaFiskalnego
 
             log.Debug("Sprawdzanie możliwości dalszej fiskalizacji");
             WynikPrzywracaniaPoBledzie wynik = urzadzenie.SterownikFiskalizacji.SprawdzCzyMoznaFiskalizowac();
-            // Any result that contains the PrzywracanieMozliwe bits counts as success. Pending
+            // Any result that contains the MoznaFiskalizowac bit counts as success. Pending
             // jobs are dropped before work resumes.
-            if ((wynik & WynikPrzywracaniaPoBledzie.PrzywracanieMozliwe) == WynikPrzywracaniaPoBledzie.PrzywracanieMozliwe)
+            if ((wynik & WynikPrzywracaniaPoBledzie.MoznaFiskalizowac) == WynikPrzywracaniaPoBledzie.MoznaFiskalizowac)
             {
                 log.Debug("Można fiskalizować");
                 urzadzenie.WyczyscKolejkeZadan();

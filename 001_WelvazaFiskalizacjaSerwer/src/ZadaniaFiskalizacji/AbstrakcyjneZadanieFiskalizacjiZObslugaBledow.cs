@@ -77,7 +77,7 @@ namespace Welvaza.Fiskalizacja.Serwer.ZadaniaFiskalizacji
             {
                 log.Error("Błąd fiskalizacji", e);
                 urzadzenie.BladBezobslugowy();
-                StanFiskalizacji = new StanFiskalizacjiClass( StanFiskalizacjiClass.StanFiskalizacjiEnum.BladFiskalizacji, e.Message);
+                StanFiskalizacji = new StanFiskalizacjiClass( StanFiskalizacjiClass.StanFiskalizacjiEnum.Blad, e.Message);
             }
         }
 
