@@ -3,6 +3,8 @@ using System.IO;
 using Welvaza.Fiskalizacja.Serwer.Ustawienia;
 using Welvaza.Fiskalizacja.Serwis;
 using Welvaza.Fiskalizacja.Wspolne;
+using Welvaza.Fiskalizacja.Wspolne.Polaczenia;
+using Welvaza.Fiskalizacja.Wspolne.UstawieniaSerwera;
 using Xunit;
 
 namespace Welvaza.Fiskalizacja.Testy
@@ -24,6 +26,14 @@ namespace Welvaza.Fiskalizacja.Testy
         {
             string plik = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sfisk.conf");
             var ustawienia = new UstawieniaSerweraFiskalizacji();
+            // Urządzenie z nieznanym sterownikiem: serwis je pomija, ale ustawienia je zachowują.
+            ustawienia.UstawieniaUrzadzen.Add(new UstawieniaUrzadzeniaFiskalnego
+            {
+                NazwaUrzadzenia = "Drukarka1",
+                FabrykaPolaczenia = new FabrykaSztucznegoPolaczenia(),
+                FabrykaSterownikow = new DynamicznaFabrykaSterownikowFiskalizacji { NazwaSterownika = "Brak.Sterownika, Brak" },
+                CzyDomyslna = true
+            });
             using (var strumien = new FileStream(plik, FileMode.Create))
                 UstawieniaSerweraFiskalizacji.ZapiszDoStrumienia(ustawienia, strumien);
 
@@ -37,7 +47,10 @@ namespace Welvaza.Fiskalizacja.Testy
 
                 Assert.True(serwer.TestujSerwer());
                 Assert.Equal(File.ReadAllText(plik), kontroler.PobierzUstawieniaXML());
-                Assert.Empty(kontroler.PobierzUstawienia().UstawieniaUrzadzen);
+                var urzadzenie = Assert.Single(kontroler.PobierzUstawienia().UstawieniaUrzadzen);
+                Assert.IsType<FabrykaSztucznegoPolaczenia>(urzadzenie.FabrykaPolaczenia);
+                Assert.Equal("Brak.Sterownika, Brak", ((DynamicznaFabrykaSterownikowFiskalizacji)urzadzenie.FabrykaSterownikow).NazwaSterownika);
+                Assert.False(serwer.TestujUrzadzenie("Drukarka1"));
             }
             finally
             {
