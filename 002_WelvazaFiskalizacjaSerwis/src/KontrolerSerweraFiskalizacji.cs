@@ -135,7 +135,7 @@ namespace Welvaza.Fiskalizacja.Serwis
         public void ZatrzymajSerwer()
         {
             serwer.Stop();
-            RemotingServices.Unmarshal(referencjaDoSerweraFiskalizacji, false);
+            RemotingServices.Disconnect(serwer);
         }
 
         /// <summary>
