@@ -195,9 +195,9 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
             }
 
             // The recycling-fee rate is given as a slot letter, so 'A' is slot 0 and 'C' is slot
-            // 2. An empty value gives −1, and no slot is replaced. A letter past 'G' falls outside
-            // the seven slots and also replaces nothing.
-            var indeksStawkiOplatyRec = dokument.StawkaOplatyRecyklingowej.Length > 0 ? dokument.StawkaOplatyRecyklingowej[0] - 'A' : -1;
+            // 2. No document or an empty value gives −1, and no slot is replaced. A letter past
+            // 'G' falls outside the seven slots and also replaces nothing.
+            var indeksStawkiOplatyRec = dokument != null && dokument.StawkaOplatyRecyklingowej.Length > 0 ? dokument.StawkaOplatyRecyklingowej[0] - 'A' : -1;
 
             for (int i = 0; i < 7; i++)
             {
@@ -391,7 +391,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
             // discount before it is sent. Mera receipts keep the list price.
             if ((m_dokumentFiskalny != null && m_dokumentFiskalny.Faktura) || !m_czyMera)
             {
-                rabatWCenie = prz.RodzajRabatu == TowarDokumentFiskalny.RodzajRabatuEnum.Kwotowo; 
+                rabatWCenie = prz.RodzajRabatu == TowarDokumentFiskalny.RodzajRabatuEnum.RabatKwotowy; 
                 prz = prz.PrzeliczCenePoRabacie();
             }
 
@@ -401,7 +401,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
             // becomes 10.01). A markup is then added or a discount subtracted.
             suma += decimal.Round(prz.BruttoPrzedRabatem, 2, MidpointRounding.AwayFromZero);
 
-            if (prz.RodzajRabatu != TowarDokumentFiskalny.RodzajRabatuEnum.Brak)
+            if (prz.RodzajRabatu != TowarDokumentFiskalny.RodzajRabatuEnum.BrakRabatu)
             {
                 decimal wartoscRabatu = prz.RabatKwotowy;
                 suma += (prz.RodzajRabatu == TowarDokumentFiskalny.RodzajRabatuEnum.Narzut ? wartoscRabatu : -wartoscRabatu);
@@ -917,7 +917,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
         /// </summary>
         private void WyslijKomendeIdNabywcy(NumerIdentNabywcyFiskalizacja nrIdNabywcy)
         {
-            if (nrIdNabywcy.TypNumeruIdentNabywcy == TypNumeruIdNabywcy.Nip)
+            if (nrIdNabywcy != null && nrIdNabywcy.TypNumeruIdentNabywcy == TypNumeruIdNabywcy.NIP)
             {
                 var komenda = new List<byte>(prefixKomendyIdNabywcy);
                 komenda.AddRange(kodowanie.GetBytes(PrzytnijString(nrIdNabywcy.NumerIdentNabywcy, 42)));
@@ -1018,17 +1018,17 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
 
                     Thread.Sleep(1000);
 
-                    return WynikPrzywracaniaPoBledzie.MoznaPonowic;
+                    return WynikPrzywracaniaPoBledzie.MoznaFiskalizowac;
                 }
                 else
                 {
-                    return WynikPrzywracaniaPoBledzie.NieMozaPonowicFiskalizacji;
+                    return WynikPrzywracaniaPoBledzie.NieMoznaFiskalizowac;
                 }
             }
             catch (Exception e)
             {
                 log.Warn("Błąd podczas sprawdzania statusu", e);
-                return WynikPrzywracaniaPoBledzie.NieMozaPonowicFiskalizacji;
+                return WynikPrzywracaniaPoBledzie.NieMoznaFiskalizowac;
             }
         }
 
