@@ -148,7 +148,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
 
             // No readiness check runs before this send. The readiness check itself calls this
             // method, so adding one here would make it call itself without end.
-            PosnetTools.TypOperacjiPosnet typOperacji = async ? PosnetTools.TypOperacjiPosnet.StatusOgolnySdevAsync : PosnetTools.TypOperacjiPosnet.StatusOgolnySdevPeek;
+            PosnetTools.TypOperacjiPosnet typOperacji = async ? PosnetTools.TypOperacjiPosnet.AsyncStatusOgolnySdev : PosnetTools.TypOperacjiPosnet.StatusOgolnySdev;
 
             PosnetTools.WyslijNaPort(PosnetTools.BudujPolecenie(typOperacji), port);
 
@@ -197,7 +197,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         {
             Dictionary<PosnetTools.ParametrPolecenia, string> parametryOdpowiedzi = null;
 
-            PosnetTools.TypOperacjiPosnet typOperacji = async ? PosnetTools.TypOperacjiPosnet.StatusMechanizmuAsync : PosnetTools.TypOperacjiPosnet.StatusOgolnySdevPeek;
+            PosnetTools.TypOperacjiPosnet typOperacji = async ? PosnetTools.TypOperacjiPosnet.AsyncStatusMechanizmu : PosnetTools.TypOperacjiPosnet.StatusMechanizmu;
 
             PosnetTools.WyslijNaPort(PosnetTools.BudujPolecenie(typOperacji), port);
 
@@ -388,7 +388,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
                     {
                         stawka = new ZwolnionaStawkaVAT();
                     }
-                    else if (PosnetTools.SprawdzStawkeOplatyRecyklingowej(param.Key, dokument))
+                    else if (dokument != null && PosnetTools.SprawdzStawkeOplatyRecyklingowej(param.Key, dokument))
                     {
                         stawka = new StawkaOplatyRecyklingowej();
                     }
@@ -490,10 +490,10 @@ namespace Fiskalizacja.SterownikiUF.Posnet
             if (towar.RodzajRabatu != TowarDokumentFiskalny.RodzajRabatuEnum.BrakRabatu)
             {
                 // Flag "0" means a value discount and "1" means a surcharge. For a value discount
-                // the running total is increased by its amount; otherwise it is decreased.
+                // the running total is decreased by its amount; otherwise it is increased.
                 parametry.Add(PosnetTools.ParametrPolecenia.RabatNarzut,                    towar.RodzajRabatu==TowarDokumentFiskalny.RodzajRabatuEnum.RabatKwotowy?"0":"1");
                 parametry.Add(PosnetTools.ParametrPolecenia.WartoscRabatuNarzutuKwotowego,  string.Format("{0:0}",wartoscRabatu));
-                sumaSprzedazy += towar.RodzajRabatu==TowarDokumentFiskalny.RodzajRabatuEnum.RabatKwotowy? wartoscRabatu : -wartoscRabatu;
+                sumaSprzedazy += towar.RodzajRabatu==TowarDokumentFiskalny.RodzajRabatuEnum.RabatKwotowy? -wartoscRabatu : wartoscRabatu;
             }
 
             List<byte> polecenie = PosnetTools.BudujPolecenie(typOperacji, parametry);
@@ -655,7 +655,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
             {
                 parametry.Add(PosnetTools.ParametrPolecenia.RabatNarzut, towar.RodzajRabatu == TowarDokumentFiskalny.RodzajRabatuEnum.RabatKwotowy ? "0" : "1");
                 parametry.Add(PosnetTools.ParametrPolecenia.WartoscRabatuNarzutuKwotowego, string.Format("{0:0}", wartoscRabatu));
-                sumaSprzedazy -= towar.RodzajRabatu == TowarDokumentFiskalny.RodzajRabatuEnum.RabatKwotowy ? wartoscRabatu : -wartoscRabatu;
+                sumaSprzedazy -= towar.RodzajRabatu == TowarDokumentFiskalny.RodzajRabatuEnum.RabatKwotowy ? -wartoscRabatu : wartoscRabatu;
             }
 
             List<byte> polecenie = PosnetTools.BudujPolecenie(typOperacji, parametry);
@@ -804,7 +804,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
             decimal cena = Math.Round(operacjaOpakowanie.Opakowanie.Cena, 2, MidpointRounding.AwayFromZero) * 100;
             decimal brutto = cena * (decimal)operacjaOpakowanie.Opakowanie.Ilosc;
 
-            PosnetTools.TypOperacjiPosnet typOperacji = czyNaKoncu ? PosnetTools.TypOperacjiPosnet.NaKoncuNazwaIloscOpakowania : PosnetTools.TypOperacjiPosnet.NazwaIloscOpakowania;
+            PosnetTools.TypOperacjiPosnet typOperacji = czyNaKoncu ? PosnetTools.TypOperacjiPosnet.WydrukOpakowaniaNaKoncu : PosnetTools.TypOperacjiPosnet.LiniaOpakowan;
             Dictionary<PosnetTools.ParametrPolecenia, string> parametry = new Dictionary<PosnetTools.ParametrPolecenia, string>();
             parametry.Add(PosnetTools.ParametrPolecenia.NazwaOpakowania,         string.Format("{0}", idOpakowania));
             // "0" marks packaging handed out and "1" marks packaging taken back.
@@ -976,13 +976,13 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         /// </summary>
         public WynikPrzywracaniaPoBledzie SprawdzCzyMoznaFiskalizowac()
         {
-            WynikPrzywracaniaPoBledzie wynik = WynikPrzywracaniaPoBledzie.BladKrytyczny;
+            WynikPrzywracaniaPoBledzie wynik = WynikPrzywracaniaPoBledzie.NieMoznaFiskalizowac;
             PosnetStatusDev statusUrzadzen = SprawdzStatusSDEV(true);
             PosnetStatusMechanizm statusMechanizmu = SprawdzStatusMechanizmu(true);
 
             if (statusUrzadzen.CzyUrzadzenieGotowe && statusUrzadzen.StatusUrzadzenia == 0 && !statusMechanizmu.BladMechanizmu)
             {
-                wynik = WynikPrzywracaniaPoBledzie.ProbaPowtoreniaOperacji;
+                wynik = WynikPrzywracaniaPoBledzie.MoznaFiskalizowac;
             }
 
             return wynik;
