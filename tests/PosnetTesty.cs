@@ -29,7 +29,7 @@ namespace Welvaza.Fiskalizacja.Testy
             {
                 var woda = Towar("Woda", 2.00M, 1, 0.23M);
                 var butelka = new OpakowanieDokumentFiskalny { Nazwa = "Butelka", Cena = 0.50M, Ilosc = 2 };
-                sterownik.RozpocznijFiskalizacje(new DokumentFiskalny(), 7);
+                sterownik.RozpocznijFiskalizacje(null, 7);
                 // 9.00 - 1.00 (A) + 3.20 + 0.30 (B) = 11.50; opakowania +1.00 -0.50; do zapłaty 12.00
                 sterownik.FiskalizujPozycje(Towar("Chleb", 4.50M, 2, 0.23M, TowarDokumentFiskalny.RodzajRabatuEnum.RabatKwotowy, 1.00M));
                 sterownik.FiskalizujPozycje(Towar("Mleko", 3.20M, 1, 0.08M, TowarDokumentFiskalny.RodzajRabatuEnum.Narzut, 0.30M));
@@ -66,7 +66,7 @@ namespace Welvaza.Fiskalizacja.Testy
                 string wydruk = drukarka.Wydruk;
                 Assert.Contains("Nabywca: Firma Sp. z o.o.", wydruk);
                 Assert.Contains("SUMA PLN 8.00", wydruk);
-                Assert.Contains("FAKTURA VAT nr 1", wydruk);
+                Assert.Contains("FAKTURA VAT nr 1 - koniec", wydruk);
             }
         }
 

@@ -628,9 +628,8 @@ namespace Fiskalizacja.SterownikiUF.Posnet
             }
 
             TowarDokumentFiskalny towar = pozycja;
-            // Unlike the sale path, this dereferences the document without a null check, so a void
-            // needs a document to have been started.
-            if (m_dokumentFiskalny.Faktura)
+            // As in the sale path, a receipt started without a document is voided at its own price.
+            if (m_dokumentFiskalny != null && m_dokumentFiskalny.Faktura)
             {
                 towar = towar.PrzeliczCenePoRabacie();
             }
