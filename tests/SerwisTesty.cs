@@ -13,18 +13,13 @@ namespace Welvaza.Fiskalizacja.Testy
     /// Serwis uruchomiony tak, jak robi to mono-service (konstruktor, potem OnStart), z sfisk.conf
     /// obok programu; klient .NET Remoting łączy się po 127.0.0.1:3542.
     /// </summary>
+    [Collection("Serwis")]
     public class SerwisTesty
     {
-        private class SerwisDoTestu : SerwisFiskalizacji
-        {
-            public void Uruchom() { OnStart(new[] { "false" }); }
-            public void Zatrzymaj() { OnStop(); }
-        }
-
         [Fact]
         public void SerwisPublikujeSerwerIKontrolerNaPetliZwrotnej()
         {
-            string plik = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sfisk.conf");
+            string plik = SerwisDoTestu.PlikUstawien;
             var ustawienia = new UstawieniaSerweraFiskalizacji();
             // Urządzenie z nieznanym sterownikiem: serwis je pomija, ale ustawienia je zachowują.
             ustawienia.UstawieniaUrzadzen.Add(new UstawieniaUrzadzeniaFiskalnego
@@ -34,16 +29,15 @@ namespace Welvaza.Fiskalizacja.Testy
                 FabrykaSterownikow = new DynamicznaFabrykaSterownikowFiskalizacji { NazwaSterownika = "Brak.Sterownika, Brak" },
                 CzyDomyslna = true
             });
-            using (var strumien = new FileStream(plik, FileMode.Create))
-                UstawieniaSerweraFiskalizacji.ZapiszDoStrumienia(ustawienia, strumien);
+            SerwisDoTestu.ZapiszUstawienia(ustawienia);
 
             var serwis = new SerwisDoTestu();
             serwis.Uruchom();
             try
             {
                 var adres = AdresSerwisuFiskalizacji.Parsuj("127.0.0.1");
-                var serwer = (ISerwerFiskalizacji)Activator.GetObject(typeof(ISerwerFiskalizacji), adres.AdresSerweraFiskalizacji);
-                var kontroler = (IKontrolerSerweraFiskalizacji)Activator.GetObject(typeof(IKontrolerSerweraFiskalizacji), adres.AdresKontroleraSerweraFiskalizacji);
+                var serwer = SerwisDoTestu.Klient<ISerwerFiskalizacji>(adres.AdresSerweraFiskalizacji);
+                var kontroler = SerwisDoTestu.Klient<IKontrolerSerweraFiskalizacji>(adres.AdresKontroleraSerweraFiskalizacji);
 
                 Assert.True(serwer.TestujSerwer());
                 Assert.Equal(File.ReadAllText(plik), kontroler.PobierzUstawieniaXML());

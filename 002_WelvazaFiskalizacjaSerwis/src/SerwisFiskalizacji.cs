@@ -130,7 +130,7 @@ namespace Welvaza.Fiskalizacja.Serwis
             log.Info("Stop serwisu");
             try
             {
-                RemotingServices.Unmarshal(referencjaDoKontroleraSerweraFiskalizacji);
+                RemotingServices.Disconnect(kontroler);
                 kontroler.ZatrzymajSerwer();
                 ZamknijKanal();
             }
