@@ -78,7 +78,7 @@ namespace Welvaza.Fiskalizacja.Testy
         private static string ZnajdzRepozytorium()
         {
             var katalog = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (katalog != null && !File.Exists(Path.Combine(katalog.FullName, "Fiskalizacja.sln")))
+            while (katalog != null && !File.Exists(Path.Combine(katalog.FullName, "Fiskalizacja.slnx")))
                 katalog = katalog.Parent;
             return katalog?.FullName;
         }

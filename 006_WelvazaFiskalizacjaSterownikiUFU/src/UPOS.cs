@@ -102,9 +102,9 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 
 			// Skips the 5-byte header; slot A is at text offset 0, slot B at 4, slot G at 24.
 			var tekst = kodowanie.GetString(odpowiedz, 5, 28);
-			// An empty rate setting gives '\0', which never equals a slot letter, so no slot is
-			// mapped to the recycling fee.
-			char stawkaOplatyRecyklingowej = dokument.StawkaOplatyRecyklingowej.Length > 0 ? dokument.StawkaOplatyRecyklingowej[0] : '\0';
+			// No document or an empty rate setting gives '\0', which never equals a slot letter, so
+			// no slot is mapped to the recycling fee.
+			char stawkaOplatyRecyklingowej = dokument != null && dokument.StawkaOplatyRecyklingowej.Length > 0 ? dokument.StawkaOplatyRecyklingowej[0] : '\0';
 
 			// Slots that report "????" or text that does not parse return null and stay out of the
 			// map, so items with that rate are rejected later.
@@ -190,7 +190,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 		    // does.
 		    suma += wartosc;
 
-		    if ( typRabatu != TowarDokumentFiskalny.RodzajRabatuEnum.Brak ) {
+		    if ( typRabatu != TowarDokumentFiskalny.RodzajRabatuEnum.BrakRabatu ) {
 		        var komendaRabatu = BudujKomendeRabatu(typRabatu, kwotaRabatu, pozycjaDoSprzedazy.Nazwa, pozycjaDoSprzedazy.StawkaVAT);
 		        Wyslij(komendaRabatu);
 		        if ( !OdpowiedzOK(CzytajJedenBajt()) ) {
@@ -819,7 +819,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 			}
 			suma -= wartosc;
 
-			if ( typRabatu != TowarDokumentFiskalny.RodzajRabatuEnum.Brak ) {
+			if ( typRabatu != TowarDokumentFiskalny.RodzajRabatuEnum.BrakRabatu ) {
 			    var komendaRabatu = BudujKomendeRabatu(typRabatu, kwotaRabatu, pozycjaDoSprzedazy.Nazwa, pozycjaDoSprzedazy.StawkaVAT, true);
 			    Wyslij(komendaRabatu);
 
@@ -993,12 +993,12 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 
 		    if ( flagaStatusowa.CzyMoznaFiskalizowac ) {
 		        if ( ostatniaFiskalizacjaPoprawna ) {
-		            return WynikPrzywracaniaPoBledzie.PoprawnaFiskalizacja;
+		            return WynikPrzywracaniaPoBledzie.MoznaFiskalizowac | WynikPrzywracaniaPoBledzie.OstatniaFiskalizacjaPoprawna;
 		        }
-		        return WynikPrzywracaniaPoBledzie.GotowyNaFiskalizacje;
+		        return WynikPrzywracaniaPoBledzie.MoznaFiskalizowac;
 		    }
 
-		    return WynikPrzywracaniaPoBledzie.Blokada;
+		    return WynikPrzywracaniaPoBledzie.NieMoznaFiskalizowac;
 		}
 
 		private bool OdpowiedzNaPytanieOStatusOK(byte[] odpowiedz) {
