@@ -11,6 +11,7 @@ namespace Welvaza.Fiskalizacja.Testy
     /// Serwis uruchomiony tak, jak robi to mono-service (konstruktor, potem OnStart), z sfisk.conf
     /// obok programu; klient .NET Remoting łączy się po 127.0.0.1:3542.
     /// </summary>
+    [Collection("sfisk.conf obok testów")]
     public class SerwisTesty
     {
         private class SerwisDoTestu : SerwisFiskalizacji
