@@ -52,9 +52,9 @@ namespace DfManager
 		protected ListView TworzListeUrzadzen()
 		{
 			var lista = new ListView { Name = "listaUrzadzen", View = View.Details, FullRowSelect = true, MultiSelect = false, HideSelection = false, Height = 220 };
-			lista.Columns.Add("Nazwa urządzenia", 150);
-			lista.Columns.Add("Sterownik", 130);
-			lista.Columns.Add("Port", 260);
+			lista.Columns.Add("Nazwa urządzenia", 200);
+			lista.Columns.Add("Sterownik", 180);
+			lista.Columns.Add("Port", 270);
 			lista.Columns.Add("Domyślne", 70);
 			return DodajDoTresci(lista);
 		}

@@ -17,7 +17,7 @@ namespace DfManager
 		{
 			this.kontroler = kontroler;
 			Text = "Kreator konfiguracji urządzeń fiskalnych";
-			ClientSize = new Size(640, 440);
+			ClientSize = new Size(760, 460);
 			StartPosition = FormStartPosition.CenterScreen;
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
