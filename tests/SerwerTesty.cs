@@ -13,7 +13,8 @@ namespace Welvaza.Fiskalizacja.Testy
 {
     /// <summary>
     /// Serwis uruchomiony jak przez mono-service: konstruktor otwiera kanał TCP 3542, OnStart
-    /// publikuje serwer i kontroler. Testy serwisu używają jednego portu, więc idą po kolei.
+    /// publikuje serwer i kontroler. Testy serwisu i kreatora używają jednego portu i jednego
+    /// sfisk.conf obok testów, więc idą po kolei.
     /// </summary>
     [CollectionDefinition("Serwis", DisableParallelization = true)]
     public class KolekcjaSerwisu { }
