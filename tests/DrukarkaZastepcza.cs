@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using Welvaza.Fiskalizacja.Wspolne;
 using Welvaza.Fiskalizacja.Wspolne.Polaczenia;
+using Welvaza.Fiskalizacja.Wspolne.StawkiVAT;
 using Welvaza.Fiskalizacja.Wspolne.UstawieniaSerwera;
 
 namespace Welvaza.Fiskalizacja.Testy
@@ -67,6 +68,21 @@ namespace Welvaza.Fiskalizacja.Testy
         public ISterownikFiskalizacji TworzSterownik(string nazwaWyswietlana)
         {
             return FabrykaSterownika(nazwaWyswietlana).ZwrocSterownikFiskalizacji(FabrykaPolaczenia.ZwrocPolaczenie());
+        }
+
+        /// <summary>
+        /// Pozycja towarowa do testów (jednostka "szt").
+        /// </summary>
+        public static TowarDokumentFiskalny Towar(string nazwa, decimal cena, decimal ilosc, AbstrakcyjnaStawkaVAT stawka,
+            TowarDokumentFiskalny.RodzajRabatuEnum rodzaj = TowarDokumentFiskalny.RodzajRabatuEnum.BrakRabatu, decimal rabat = 0)
+        {
+            return new TowarDokumentFiskalny { Nazwa = nazwa, Cena = cena, Ilosc = ilosc, JednostkaMiary = "szt", StawkaVAT = stawka, RodzajRabatu = rodzaj, RabatKwotowy = rabat };
+        }
+
+        public static TowarDokumentFiskalny Towar(string nazwa, decimal cena, decimal ilosc, decimal stawka,
+            TowarDokumentFiskalny.RodzajRabatuEnum rodzaj = TowarDokumentFiskalny.RodzajRabatuEnum.BrakRabatu, decimal rabat = 0)
+        {
+            return Towar(nazwa, cena, ilosc, new ProcentowaStawkaVAT(stawka), rodzaj, rabat);
         }
 
         public void Dispose()

@@ -4,6 +4,7 @@ using Welvaza.Fiskalizacja.Wspolne;
 using Welvaza.Fiskalizacja.Wspolne.StawkiVAT;
 using Welvaza.Fiskalizacja.Wspolne.Wyjatki;
 using Xunit;
+using static Welvaza.Fiskalizacja.Testy.DrukarkaZastepcza;
 
 namespace Welvaza.Fiskalizacja.Testy
 {
@@ -14,16 +15,6 @@ namespace Welvaza.Fiskalizacja.Testy
     public class ElzabTesty
     {
         private const string Sterownik = "Elzab Mera";
-
-        private static TowarDokumentFiskalny Towar(string nazwa, decimal cena, decimal ilosc, AbstrakcyjnaStawkaVAT stawka)
-        {
-            return new TowarDokumentFiskalny { Nazwa = nazwa, Cena = cena, Ilosc = ilosc, JednostkaMiary = "szt", StawkaVAT = stawka };
-        }
-
-        private static TowarDokumentFiskalny Towar(string nazwa, decimal cena, decimal ilosc, decimal stawka)
-        {
-            return Towar(nazwa, cena, ilosc, new ProcentowaStawkaVAT(stawka));
-        }
 
         private static void ZawieraLinie(string wydruk, string wzorzec)
         {

@@ -3,6 +3,7 @@ using Welvaza.Fiskalizacja.Wspolne;
 using Welvaza.Fiskalizacja.Wspolne.StawkiVAT;
 using Welvaza.Fiskalizacja.Wspolne.Wyjatki;
 using Xunit;
+using static Welvaza.Fiskalizacja.Testy.DrukarkaZastepcza;
 
 namespace Welvaza.Fiskalizacja.Testy
 {
@@ -14,12 +15,6 @@ namespace Welvaza.Fiskalizacja.Testy
     public class PosnetTesty
     {
         private const string Nazwa = "Zgodny z protokołem POSNET";
-
-        private static TowarDokumentFiskalny Towar(string nazwa, decimal cena, decimal ilosc, decimal stawka,
-            TowarDokumentFiskalny.RodzajRabatuEnum rodzaj = TowarDokumentFiskalny.RodzajRabatuEnum.BrakRabatu, decimal rabat = 0)
-        {
-            return new TowarDokumentFiskalny { Nazwa = nazwa, Cena = cena, Ilosc = ilosc, JednostkaMiary = "szt", StawkaVAT = new ProcentowaStawkaVAT(stawka), RodzajRabatu = rodzaj, RabatKwotowy = rabat };
-        }
 
         [Fact]
         public void ParagonZRabatemNarzutemStornemOpakowaniemIOplataDajePoprawnaReszte()

@@ -8,6 +8,7 @@ using Welvaza.Fiskalizacja.Serwis;
 using Welvaza.Fiskalizacja.Wspolne;
 using Welvaza.Fiskalizacja.Wspolne.StawkiVAT;
 using Xunit;
+using static Welvaza.Fiskalizacja.Testy.DrukarkaZastepcza;
 
 namespace Welvaza.Fiskalizacja.Testy
 {
@@ -95,11 +96,6 @@ namespace Welvaza.Fiskalizacja.Testy
         private ISerwerFiskalizacji S { get { return f.Serwer; } }
 
         public SerwerTesty(SerwisZDrukarka f) { this.f = f; }
-
-        private static TowarDokumentFiskalny Towar(string nazwa, decimal cena, decimal ilosc, decimal stawka)
-        {
-            return new TowarDokumentFiskalny { Nazwa = nazwa, Cena = cena, Ilosc = ilosc, JednostkaMiary = "szt", StawkaVAT = new ProcentowaStawkaVAT(stawka) };
-        }
 
         private static List<PozycjaOfflineDokumentuFiskalnego> Pozycje(params TowarDokumentFiskalny[] towary)
         {

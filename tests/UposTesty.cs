@@ -4,6 +4,7 @@ using Welvaza.Fiskalizacja.Wspolne;
 using Welvaza.Fiskalizacja.Wspolne.StawkiVAT;
 using Welvaza.Fiskalizacja.Wspolne.Wyjatki;
 using Xunit;
+using static Welvaza.Fiskalizacja.Testy.DrukarkaZastepcza;
 
 namespace Welvaza.Fiskalizacja.Testy
 {
@@ -16,12 +17,6 @@ namespace Welvaza.Fiskalizacja.Testy
         private const string Sterownik = "UPOS FP-T260FVA";
         private static readonly ProcentowaStawkaVAT A23 = new ProcentowaStawkaVAT(0.23m);
         private static readonly ProcentowaStawkaVAT B8 = new ProcentowaStawkaVAT(0.08m);
-
-        private static TowarDokumentFiskalny Towar(string nazwa, decimal cena, decimal ilosc, AbstrakcyjnaStawkaVAT stawka,
-            TowarDokumentFiskalny.RodzajRabatuEnum rodzaj = TowarDokumentFiskalny.RodzajRabatuEnum.BrakRabatu, decimal rabat = 0)
-        {
-            return new TowarDokumentFiskalny { Nazwa = nazwa, Cena = cena, Ilosc = ilosc, JednostkaMiary = "szt", StawkaVAT = stawka, RodzajRabatu = rodzaj, RabatKwotowy = rabat };
-        }
 
         private static string Wydruk(DrukarkaZastepcza drukarka)
         {
