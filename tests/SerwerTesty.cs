@@ -209,6 +209,8 @@ namespace Welvaza.Fiskalizacja.Testy
             {
                 Assert.Contains("<nazwa-urzadzenia>Kasa-Glowna</nazwa-urzadzenia>", File.ReadAllText(SerwisDoTestu.PlikUstawien));
                 Assert.True(S.TestujUrzadzenie("Kasa-Glowna"));
+                // Wywołanie bez nazwy trafia do nowego urządzenia domyślnego.
+                Assert.True(S.TestujUrzadzenie(""));
                 Assert.Throws<ArgumentException>(() => S.ZarezerwujUrzadzenie(U, "Kasa1"));
                 f.Kontroler.ZatrzymajSerwer();
                 f.Kontroler.UruchomSerwer(f.Kontroler.PobierzUstawienia());

@@ -40,6 +40,8 @@ namespace Welvaza.Fiskalizacja.Testy
                 var kontroler = SerwisDoTestu.Klient<IKontrolerSerweraFiskalizacji>(adres.AdresKontroleraSerweraFiskalizacji);
 
                 Assert.True(serwer.TestujSerwer());
+                // Klient z innego komputera nie dostaje szczegółów wyjątków serwera.
+                Assert.True(System.Runtime.Remoting.RemotingConfiguration.CustomErrorsEnabled(false));
                 Assert.Equal(File.ReadAllText(plik), kontroler.PobierzUstawieniaXML());
                 var urzadzenie = Assert.Single(kontroler.PobierzUstawienia().UstawieniaUrzadzen);
                 Assert.IsType<FabrykaSztucznegoPolaczenia>(urzadzenie.FabrykaPolaczenia);

@@ -111,8 +111,11 @@ namespace Welvaza.Fiskalizacja.Serwer
                 urzadzenie.Zarezerwuj() : -1;
             if (tokenRezerwacji != -1)
             {
-                this.rezerwacjeUrzadzen[tokenRezerwacji] =
-                    new InformacjeORezerwacji(nazwaStanowiska, urzadzenie);
+                lock (this.rezerwacjeUrzadzen)
+                {
+                    this.rezerwacjeUrzadzen[tokenRezerwacji] =
+                        new InformacjeORezerwacji(nazwaStanowiska, urzadzenie);
+                }
             }
             return tokenRezerwacji;
 
@@ -137,11 +140,14 @@ namespace Welvaza.Fiskalizacja.Serwer
         {
             // Unknown ids, including tasks already removed by the sweeper, throw
             // ArgumentException.
-            if (!this.zadaniaFiskalizacji.ContainsKey(idZadania))
+            lock (this.zadaniaFiskalizacji)
             {
-                throw new ArgumentException("idZadania");
+                if (!this.zadaniaFiskalizacji.ContainsKey(idZadania))
+                {
+                    throw new ArgumentException("idZadania");
+                }
+                return this.zadaniaFiskalizacji[idZadania];
             }
-            return this.zadaniaFiskalizacji[idZadania];
         }
 
         public void ZwolnijUrzadzenie(int tokenRezerwacji)
@@ -150,7 +156,10 @@ namespace Welvaza.Fiskalizacja.Serwer
             // The device is released before the token entry is dropped. An unknown token throws
             // before anything changes.
             this.ZwrocRezerwacje(tokenRezerwacji).Urzadzenie.Zwolnij(tokenRezerwacji);
-            this.rezerwacjeUrzadzen.Remove(tokenRezerwacji);
+            lock (this.rezerwacjeUrzadzen)
+            {
+                this.rezerwacjeUrzadzen.Remove(tokenRezerwacji);
+            }
         }
 
         public int RozpocznijFiskalizacje(int tokenRezerwacji, int idParagonu)
@@ -179,11 +188,14 @@ namespace Welvaza.Fiskalizacja.Serwer
 
         private InformacjeORezerwacji ZwrocRezerwacje(int tokenRezerwacji)
         {
-            if (!this.rezerwacjeUrzadzen.ContainsKey(tokenRezerwacji))
+            lock (this.rezerwacjeUrzadzen)
             {
-                throw new ArgumentException("tokenRezerwacji");
+                if (!this.rezerwacjeUrzadzen.ContainsKey(tokenRezerwacji))
+                {
+                    throw new ArgumentException("tokenRezerwacji");
+                }
+                return this.rezerwacjeUrzadzen[tokenRezerwacji];
             }
-            return this.rezerwacjeUrzadzen[tokenRezerwacji];
         }
 
         public void ZakonczFiskalizacje(int idZadania)
@@ -316,11 +328,20 @@ namespace Welvaza.Fiskalizacja.Serwer
                 throw new ArgumentNullException("slownikUrzadzen");
             }
             // All known tasks and reservations are discarded, so earlier ids and tokens become
-            // unknown.
-            this.zadaniaFiskalizacji = 
-                new Dictionary<int,IDostawcaStanuZadaniaFiskalizacji>();
-            this.rezerwacjeUrzadzen = new Dictionary<int,InformacjeORezerwacji>();
+            // unknown. The dictionaries are cleared, not replaced, so their locks stay the same;
+            // Stop ended the old sweeper's thread, so a new sweeper takes over.
+            lock (this.zadaniaFiskalizacji)
+            {
+                this.zadaniaFiskalizacji.Clear();
+            }
+            lock (this.rezerwacjeUrzadzen)
+            {
+                this.rezerwacjeUrzadzen.Clear();
+            }
+            this.sprzataczZadan = new SprzataczZadan(this.zadaniaFiskalizacji,
+                maksymalnyCzasZyciaZadania);
             this.urzadzeniaFiskalne = slownikUrzadzen;
+            this.urzadzenieDomyslne = ZwrocUrzadzenieDomyslne(slownikUrzadzen.Values);
         }
 
         public void AnulujFiskalizacje(int idZadania)
@@ -353,15 +374,18 @@ namespace Welvaza.Fiskalizacja.Serwer
                 {
                     // Returns the first token held by this workstation on this device. A failed
                     // takeover gives -1.
-                    foreach (KeyValuePair<int, InformacjeORezerwacji> pozycja
-                        in this.rezerwacjeUrzadzen)
+                    lock (this.rezerwacjeUrzadzen)
                     {
-                        InformacjeORezerwacji info = pozycja.Value;
-                        if (info.NazwaStanowiska == nazwaStanowiska &&
-                            info.Urzadzenie == urzadzenie)
+                        foreach (KeyValuePair<int, InformacjeORezerwacji> pozycja
+                            in this.rezerwacjeUrzadzen)
                         {
-                            urzadzenie.PrzejmijRezerwacje();
-                            return pozycja.Key;
+                            InformacjeORezerwacji info = pozycja.Value;
+                            if (info.NazwaStanowiska == nazwaStanowiska &&
+                                info.Urzadzenie == urzadzenie)
+                            {
+                                urzadzenie.PrzejmijRezerwacje();
+                                return pozycja.Key;
+                            }
                         }
                     }
                 }
@@ -397,7 +421,7 @@ namespace Welvaza.Fiskalizacja.Serwer
             {
                 return true;
             }
-            if (this.urzadzeniaFiskalne.ContainsKey(nazwaUrzadzenia))
+            if (nazwaUrzadzenia != null && this.urzadzeniaFiskalne.ContainsKey(nazwaUrzadzenia))
             {
                 return this.urzadzeniaFiskalne[nazwaUrzadzenia].TestujUrzadzenie();
             }
@@ -519,12 +543,18 @@ namespace Welvaza.Fiskalizacja.Serwer
 
         public bool TokenRezerwacjiUzywany(int tokenRezerwacji)
         {
-            return this.rezerwacjeUrzadzen.ContainsKey(tokenRezerwacji);
+            lock (this.rezerwacjeUrzadzen)
+            {
+                return this.rezerwacjeUrzadzen.ContainsKey(tokenRezerwacji);
+            }
         }
 
         public bool ZadanieUzywane(int idZadania)
         {
-            return this.zadaniaFiskalizacji.ContainsKey(idZadania);
+            lock (this.zadaniaFiskalizacji)
+            {
+                return this.zadaniaFiskalizacji.ContainsKey(idZadania);
+            }
         }
     }
         

@@ -48,6 +48,11 @@ namespace Welvaza.Fiskalizacja.Serwer
             = new Queue<IWykonawcaZadaniaFiskalizacji>();
 
         private readonly object syncRoot = new object();
+        /// <summary>
+        /// Held while a reservation is granted and while the worker runs a job, so the two cannot
+        /// both switch the state away from free.
+        /// </summary>
+        private readonly object syncStanu = new object();
 
         private bool domyslne;
         private Thread watekWykonania;
@@ -160,8 +165,14 @@ namespace Welvaza.Fiskalizacja.Serwer
                             log.Debug("Wykonywanie zadania");
                             IWykonawcaZadaniaFiskalizacji zadanie = PobierzZadanieZKolejki();
                             // One job per wake-up. The still-set flag brings the loop straight
-                            // back for the next one.
-                            stan.WykonajZadanie(zadanie);
+                            // back for the next one. A queue cleared since the check gives null.
+                            if (zadanie != null)
+                            {
+                                lock (syncStanu)
+                                {
+                                    stan.WykonajZadanie(zadanie);
+                                }
+                            }
                         }
                         else
                         {
@@ -242,7 +253,10 @@ namespace Welvaza.Fiskalizacja.Serwer
         {
             try
             {
-                return stan.Zarezerwuj();
+                lock (syncStanu)
+                {
+                    return stan.Zarezerwuj();
+                }
             }
             catch (InvalidOperationException ex)
             {
@@ -265,7 +279,7 @@ namespace Welvaza.Fiskalizacja.Serwer
             IWykonawcaZadaniaFiskalizacji zadanie;
             lock (syncRoot)
             {
-                zadanie = kolejkaZadanFiskalizacji.Dequeue();
+                zadanie = kolejkaZadanFiskalizacji.Count > 0 ? kolejkaZadanFiskalizacji.Dequeue() : null;
             }
             return zadanie;
         }

@@ -110,7 +110,7 @@ namespace Welvaza.Fiskalizacja.Serwis
         {
             try
             {
-                RemotingConfiguration.CustomErrorsMode = CustomErrorsModes.Off;
+                RemotingConfiguration.CustomErrorsMode = CustomErrorsModes.RemoteOnly;
                 IDictionary<string, Object> channelProperties = new Dictionary<string, Object>();
                 channelProperties["port"] = PORT;
                 channelProperties["name"] = "kanal-serwera-fiskalizacji";

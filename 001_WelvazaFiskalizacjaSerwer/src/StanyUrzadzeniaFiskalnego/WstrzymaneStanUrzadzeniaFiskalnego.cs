@@ -66,13 +66,13 @@ namespace Welvaza.Fiskalizacja.Serwer.StanyUrzadzeniaFiskalnego
             log.Debug("Sprawdzanie możliwości dalszej fiskalizacji");
             WynikPrzywracaniaPoBledzie wynik = urzadzenie.SterownikFiskalizacji.SprawdzCzyMoznaFiskalizowac();
             // Any result that contains the MoznaFiskalizowac bit counts as success. Pending
-            // jobs are dropped before work resumes.
+            // jobs are dropped, and the state is restored before the worker is woken.
             if ((wynik & WynikPrzywracaniaPoBledzie.MoznaFiskalizowac) == WynikPrzywracaniaPoBledzie.MoznaFiskalizowac)
             {
                 log.Debug("Można fiskalizować");
                 urzadzenie.WyczyscKolejkeZadan();
-                urzadzenie.Wznow();
                 urzadzenie.Stan = stanPoprzedni;
+                urzadzenie.Wznow();
             }
             // The driver's result is returned whether or not the device resumed.
             return wynik;

@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Threading;
 using Welvaza.Fiskalizacja.Wspolne;
 
 using log4net;
@@ -23,7 +24,7 @@ namespace Welvaza.Fiskalizacja.Serwer.StanyUrzadzeniaFiskalnego
         public ZarezerwowaneStanUrzadzeniaFiskalnego(IStanUrzadzeniaFiskalnego stanPoprzedni)
             : base(stanPoprzedni.Urzadzenie)
         {
-            tokenRezerwacji = nastepnyTokenRezerwacji++;
+            tokenRezerwacji = Interlocked.Increment(ref nastepnyTokenRezerwacji) - 1;
         }
 
         public override void Zwolnij(int token)
