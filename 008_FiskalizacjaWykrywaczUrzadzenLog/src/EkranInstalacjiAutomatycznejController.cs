@@ -269,7 +269,8 @@ namespace Fiskalizacja.WykrywaczUrzadzen.LogikaBiznesowa
 					BityStopu = port.StopBits,
 					LiczbaBitow = port.DataBits,
 					Parzystosc = port.Parity,
-					SzybkoscPolaczenia = port.BaudRate
+					SzybkoscPolaczenia = port.BaudRate,
+					Kontroler = port.Handshake
 				};
 				// These values are fixed and differ from the TIMEOUT used for the port while
 				// probing.
