@@ -36,11 +36,11 @@ namespace Fiskalizacja.WykrywaczUrzadzen.LogikaBiznesowa
 		}
 
 		/// <summary>
-		/// Only the panel is swapped; the ekran field is never assigned, so the Ekran getter
-		/// returns null.
+		/// Keeps the step for the Ekran getter and swaps the window's panel to it.
 		/// </summary>
 		private void UstawEkran(AbstrakcyjnyEkranKreatora ekran)
 		{
+			this.ekran = ekran;
 			kreatorKonfiguracji.PanelEkranu = ekran.PanelEkranu;
 		}
 
