@@ -27,11 +27,16 @@ namespace Fiskalizacja.WykrywaczUrzadzen.LogikaBiznesowa
 
             if (sc != null)
             {
-                // Start is only called from a stopped or stopping state; Start on a running
-                // service would throw.
-                if (sc.Status == ServiceControllerStatus.Stopped || sc.Status == ServiceControllerStatus.StopPending)
+                using (sc)
                 {
-                   sc.Start();
+                    // Start is only called from a stopped or stopping state; Start on a running
+                    // or still stopping service would throw, so a stopping one is waited for first.
+                    if (sc.Status == ServiceControllerStatus.Stopped || sc.Status == ServiceControllerStatus.StopPending)
+                    {
+                       if (sc.Status == ServiceControllerStatus.StopPending)
+                           sc.WaitForStatus(ServiceControllerStatus.Stopped);
+                       sc.Start();
+                    }
                 }
             }
 
@@ -55,15 +60,18 @@ namespace Fiskalizacja.WykrywaczUrzadzen.LogikaBiznesowa
 
             if (sc != null)
             {
-                // Any state other than stopped or stopping, including start pending or paused,
-                // counts as running.
-                if (sc.Status == ServiceControllerStatus.Stopped || sc.Status == ServiceControllerStatus.StopPending)
+                using (sc)
                 {
-                   return false;
-                }
-                else
-                {
-                    return true;
+                    // Any state other than stopped or stopping, including start pending or paused,
+                    // counts as running.
+                    if (sc.Status == ServiceControllerStatus.Stopped || sc.Status == ServiceControllerStatus.StopPending)
+                    {
+                       return false;
+                    }
+                    else
+                    {
+                        return true;
+                    }
                 }
             }
             return false;
@@ -89,10 +97,13 @@ namespace Fiskalizacja.WykrywaczUrzadzen.LogikaBiznesowa
 
             if (sc != null)
             {
-                // Stop is skipped when already stopped or stopping.
-                if (sc.Status != ServiceControllerStatus.Stopped && sc.Status != ServiceControllerStatus.StopPending)
+                using (sc)
                 {
-                    sc.Stop();
+                    // Stop is skipped when already stopped or stopping.
+                    if (sc.Status != ServiceControllerStatus.Stopped && sc.Status != ServiceControllerStatus.StopPending)
+                    {
+                        sc.Stop();
+                    }
                 }
             }
 
