@@ -38,7 +38,8 @@ namespace Welvaza.Fiskalizacja.Wspolne.UstawieniaSerwera
                 // The rewritten name is kept in the field, so later calls and saved settings use
                 // the new version.
                 this.nazwaSterownika = r.Replace(this.nazwaSterownika, s);
-                t = Type.GetType(nazwaSterownika);
+                // If even the rewritten name is not found, GetType throws an error naming the driver.
+                t = Type.GetType(nazwaSterownika, true);
             }
             // The driver must have a constructor that takes the SerialPort.
             return (ISterownikFiskalizacji)Activator.CreateInstance(t,port);
@@ -52,6 +53,14 @@ namespace Welvaza.Fiskalizacja.Wspolne.UstawieniaSerwera
         {
  	         return (obj is DynamicznaFabrykaSterownikowFiskalizacji) && 
                     ((DynamicznaFabrykaSterownikowFiskalizacji) obj).nazwaSterownika == this.nazwaSterownika;
+        }
+
+        /// <summary>
+        /// Hashing the driver type name keeps GetHashCode consistent with Equals.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return nazwaSterownika == null ? 0 : nazwaSterownika.GetHashCode();
         }
     }
 }
