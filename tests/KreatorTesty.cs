@@ -46,16 +46,36 @@ namespace Welvaza.Fiskalizacja.Testy
             File.Delete(plikUstawien);
         }
 
+        /// <summary>
+        /// Przekaźnik przed drukarką zastępczą: przepuszcza do niej polecenia tylko przy włączonej na
+        /// porcie kontroli RTS/CTS, jak drukarka, która bez kontroli transmisji nie odpowiada.
+        /// </summary>
+        private const string PrzekaznikRtsCts = @"
+import os, sys, select, termios, tty
+m, s = os.openpty(); tty.setraw(s); os.symlink(os.ttyname(s), sys.argv[2])
+d = os.open(sys.argv[1], os.O_RDWR | os.O_NOCTTY); tty.setraw(d)
+while True:
+    for f in select.select([m, d], [], [])[0]:
+        try: dane = os.read(f, 4096)
+        except OSError: continue
+        if f == d: os.write(m, dane)
+        elif termios.tcgetattr(s)[2] & termios.CRTSCTS: os.write(d, dane)
+";
+
         [Fact]
         public void InstalacjaAutomatycznaZnajdujeDrukarkeIZapisujeUstawienia()
         {
-            // Skanowanie bierze porty z SerialPort.GetPortNames, więc drukarka dostaje nazwę /dev/ttyUSB*.
+            // Skanowanie bierze porty z SerialPort.GetPortNames, więc przekaźnik dostaje nazwę /dev/ttyUSB*.
             string port = "/dev/ttyUSB" + new Random().Next(50, 99);
-            Process.Start("ln", string.Format("-sfn \"{0}\" {1}", drukarka.Port, port)).WaitForExit();
+            File.Delete(port);
+            var przekaznik = Process.Start("python3", string.Format("-c \"{0}\" \"{1}\" {2}", PrzekaznikRtsCts, drukarka.Port, port));
+            for (int i = 0; i < 100 && !File.Exists(port); i++)
+                Thread.Sleep(50);
             try
             {
                 Kliknij("dalej");
-                Czekaj(() => Pole<ListBox>("znalezione").Items.Count > 0, 60);
+                // Kontrolę RTS/CTS skanowanie próbuje po wszystkich ustawieniach bez kontroli.
+                Czekaj(() => Pole<ListBox>("znalezione").Items.Count > 0, 180);
                 Assert.Equal(string.Format("{0} na porcie {1} (9600, None, 8, One)", Posnet, port), Pole<ListBox>("znalezione").Items[0]);
                 // Inne porty (np. /dev/ttyS0) skanowałyby się długo: użytkownik przerywa.
                 Kliknij("przerwij");
@@ -65,11 +85,13 @@ namespace Welvaza.Fiskalizacja.Testy
             }
             finally
             {
+                przekaznik.Kill();
                 File.Delete(port);
             }
             var urzadzenie = WczytajUstawienia().Single();
             Assert.Equal(Posnet + " 1", urzadzenie.NazwaUrzadzenia);
             Assert.Equal(port, ((FabrykaPolaczeniaPortuSzeregowego)urzadzenie.FabrykaPolaczenia).NazwaPortu);
+            Assert.Equal(Handshake.RequestToSend, ((FabrykaPolaczeniaPortuSzeregowego)urzadzenie.FabrykaPolaczenia).Kontroler);
             Assert.Equal(DrukarkaZastepcza.FabrykaSterownika(Posnet), urzadzenie.FabrykaSterownikow);
             Assert.True(urzadzenie.CzyDomyslna);
         }
