@@ -164,6 +164,12 @@ namespace Welvaza.Fiskalizacja.Testy
                 drukarka.Przelacz("brak-papieru", false);
                 sterownik.ZakonczFiskalizacje(1, 0, null);
                 Assert.Contains("SUMA PLN 12.00", Wydruk(drukarka));
+
+                // Po poprawnej sprzedaży nieudany start następnej nie jest poprawną fiskalizacją.
+                drukarka.Przelacz("brak-papieru", true);
+                Assert.Throws<BrakPapieruException>(() => sterownik.RozpocznijFiskalizacje(new DokumentFiskalny(), 2));
+                drukarka.Przelacz("brak-papieru", false);
+                Assert.Equal(WynikPrzywracaniaPoBledzie.MoznaFiskalizowac, sterownik.SprawdzCzyMoznaFiskalizowac());
             }
         }
 

@@ -414,6 +414,10 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
             WykonajPrzedRozpoczeciemFiskalizacji();
             m_dokumentFiskalny = dok;
 
+		    // Cleared before the new document starts, so a recovery check after a failure here
+		    // never reports the previous sale as completed.
+		    ostatniaFiskalizacjaPoprawna = false;
+
 		    InicjalizujStawkiVAT(dok);
 
 		    // The printer is checked before any document is opened. A receipt left open or summed
@@ -434,10 +438,6 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 		            throw new FiskalizacjaException("Nie można teraz rozpocząć fiskalizacji. Spróbuj ponownie później.");
 		        }
 		    }
-
-		    // Cleared before the new document starts, so a recovery check after a failure here
-		    // never reports the previous sale as completed.
-		    ostatniaFiskalizacjaPoprawna = false;
 
 		    if ( m_dokumentFiskalny != null && m_dokumentFiskalny.Faktura ) {
 		        //sprzedaz faktursowa
