@@ -144,7 +144,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS
 
 		public bool FlagaStatusuUPOSUstawiona(FlagiStatusuUPOS flagi)
 		{
-			return flagi == 0 && flagiStatusu == 0 || (flagiStatusu & flagi) == flagi;
+			return flagi == 0 ? flagiStatusu == 0 : (flagiStatusu & flagi) == flagi;
 		}
 
 		/// <summary>
