@@ -49,6 +49,8 @@ namespace Welvaza.Fiskalizacja.Testy
                 ZawieraLinie(wydruk, @"SUMA PTU A 23%\s+26\.49$");
                 ZawieraLinie(wydruk, @"SUMA PLN\s+34\.49$");
                 ZawieraLinie(wydruk, @"KAUCJE\s+0\.50$");
+                ZawieraLinie(wydruk, @"KAUCJA POBRANA nr 1:");
+                ZawieraLinie(wydruk, @"KAUCJA ZWRÓCONA nr 2:");
                 ZawieraLinie(wydruk, @"WPŁATA GOTÓWKA\s+50\.00$");
                 ZawieraLinie(wydruk, @"RESZTA\s+15\.01$");
                 ZawieraLinie(wydruk, @"NIP NABYWCY: 5260250274$");

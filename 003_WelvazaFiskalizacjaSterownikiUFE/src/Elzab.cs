@@ -837,7 +837,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
             komenda.AddRange(new byte[] { ESC, 23, 32, (byte)operacja });
             
             //numer opakowania
-            komenda.AddRange(BitConverter.GetBytes((short)numerOpakowania));
+            komenda.AddRange(BitConverter.GetBytes((short)numerOpakowania++));
 
             //ilość
             komenda.AddRange(BitConverter.GetBytes((short)opakowanie.Ilosc));
