@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Welvaza.Fiskalizacja.Wspolne;
 using Welvaza.Fiskalizacja.Wspolne.StawkiVAT;
 using Welvaza.Fiskalizacja.Wspolne.Wyjatki;
@@ -62,6 +64,22 @@ namespace Welvaza.Fiskalizacja.Testy
                 Assert.Contains("Nabywca: Firma Sp. z o.o.", wydruk);
                 Assert.Contains("SUMA PLN 8.00", wydruk);
                 Assert.Contains("FAKTURA VAT nr 1 - koniec", wydruk);
+            }
+        }
+
+        [Fact]
+        public void FakturaStojacaBezPapieruKonczySieBledemZamiastCzekac()
+        {
+            using (var drukarka = new DrukarkaZastepcza("posnet"))
+            using (var sterownik = drukarka.TworzSterownik(Nazwa))
+            {
+                sterownik.RozpocznijFiskalizacje(new DokumentFiskalny { Faktura = true, Nr = "FV/2/2024", Nip = "5250001009", RozbicieFormPlatnosci = "gotówka", DaneNabywcy = new List<string> { "Firma" } }, 1);
+                sterownik.FiskalizujPozycje(Towar("Chleb", 4.50M, 1, 0.23M));
+                // papier kończy się w trakcie wydruku faktury, a drukarka czeka na użytkownika
+                drukarka.Przelacz("konczy-sie-papier", true);
+                var zakonczenie = Task.Run(() => sterownik.ZakonczFiskalizacje(1, 0, null));
+                var blad = Assert.Throws<AggregateException>(() => zakonczenie.Wait(20000));
+                Assert.IsType<BladTransmisjiException>(blad.InnerException);
             }
         }
 

@@ -1161,7 +1161,9 @@ namespace Fiskalizacja.SterownikiUF.Posnet
 
                 // An invoice can take long enough to print that the closing reply arrives late.
                 // The code first waits, up to (lines + 1) seconds, for the device to turn busy,
-                // then polls until it is ready again. Example: 4 lines give a 5000 ms wait.
+                // then polls, again up to (lines + 1) seconds, until it is ready again. Example:
+                // 4 lines give a 5000 ms wait. A device still not ready after that leaves the
+                // reply read below to time out.
                 if (fakturujemy)
                 {
                     PosnetStatusDev statusUrzadzen = SprawdzStatusSDEV(true);
@@ -1182,7 +1184,8 @@ namespace Fiskalizacja.SterownikiUF.Posnet
                             Thread.Sleep(1000);
                         }
 
-                        while (!statusUrzadzen.CzyUrzadzenieGotowe)
+                        czasTimeouta = DateTime.Now.AddMilliseconds(timeoutWMilisekundach);
+                        while (DateTime.Now < czasTimeouta && !statusUrzadzen.CzyUrzadzenieGotowe)
                         {
                             Thread.Sleep(500);
                             statusUrzadzen = SprawdzStatusSDEV(true);

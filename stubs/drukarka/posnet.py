@@ -7,7 +7,9 @@ samą budowę: mnemonik, pola odpowiedzi, a w razie błędu "?" i 4 cyfry kodu p
 asynchroniczny (!sdev, !sprn) odpowiada w układzie statusu zwykłego (sdev, sprn), bo tak go
 sterownik czyta. Błąd samej ramki (złe CRC, nieznane polecenie, za długi numer faktury) daje ramkę
 "ERR". Faktura drukuje się dłużej: odpowiedź na jej zakończenie (trend) przychodzi dopiero po
-odpowiedzi na następne polecenie (sterownik w tym czasie odpytuje status !sdev).
+odpowiedzi na następne polecenie (sterownik w tym czasie odpytuje status !sdev). Przy włączonym
+przełączniku "konczy-sie-papier" rolka kończy się w trakcie wydruku faktury: dopóki plik jest, wydruk
+stoi (odpowiedź na trend nie przychodzi), a status urządzenia to 3 (oczekiwanie na reakcję użytkownika).
 
 Odpowiada z własnego stanu: tabela stawek VAT z drukarka.stawki, otwarty paragon / faktura z sumą
 liczoną przez siebie (kwoty w groszach, rabat zmniejsza wartość linii, narzut ją zwiększa),
@@ -85,6 +87,8 @@ class Protokol:
         if self.druk_faktury:
             self.druk_faktury, self.zalegla = False, odpowiedz
             return b""
+        if self.wydruk_stoi():
+            return odpowiedz
         odpowiedz, self.zalegla = odpowiedz + self.zalegla, b""
         return odpowiedz
 
@@ -138,8 +142,11 @@ class Protokol:
         return [("fs", "t"), ("tz", "t" if not any(self.totalizery) else "n"),
                 ("ts", "1" if self.dok is not None else "0"), ("hr", "t"), ("nu", "00000000001")]
 
+    def wydruk_stoi(self):
+        return bool(self.zalegla) and self.d.przelacznik("konczy-sie-papier")
+
     def p_sdev(self, p):
-        return [("ds", "0"), ("cp", "n"), ("qe", "t"), ("pe", "n" if self.d.papier else "t")]
+        return [("ds", "3" if self.wydruk_stoi() else "0"), ("cp", "n"), ("qe", "t"), ("pe", "n" if self.d.papier else "t")]
 
     def p_sprn(self, p):
         # 5: brak papieru oryginału
