@@ -1190,9 +1190,10 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         public static decimal ParsujDecimal(string wartoscDecimal)
         {
             decimal wartosc = 0.0M;
-            // Parses with the current culture, so whether "12.50" reads as 12.50 depends on the
-            // culture's decimal separator. Unparsable text gives 0.
-            decimal.TryParse(wartoscDecimal, out wartosc);
+            // Either decimal separator is accepted and parsed with the invariant culture, so
+            // "12.50" and "12,50" both read as 12.50 whatever the machine's culture. Unparsable
+            // text gives 0.
+            decimal.TryParse(wartoscDecimal?.Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out wartosc);
 
             return wartosc;
         }
