@@ -1262,8 +1262,11 @@ namespace Fiskalizacja.SterownikiUF.Posnet
             List<byte> polecenie = PosnetTools.BudujPolecenie(PosnetTools.TypOperacjiPosnet.SameOpakowania);
             SprawdzMozliwoscOdbioru();
             PosnetTools.WyslijNaPort(polecenie, port);
-            // The reply is read only to clear it from the port. Its error code is not checked.
-            PosnetTools.OdbierzOdpowiedz(port, PosnetTools.ETX);
+            int blad = PosnetTools.ParsujOdpowiedz(PosnetTools.OdbierzOdpowiedz(port, PosnetTools.ETX), PosnetTools.TypOperacjiPosnet.SameOpakowania);
+            if (blad != 0)
+            {
+                ObslugaBledu(blad, String.Format("Wystąpił nieznany błąd o kodzie {0} podczas zamykania transakcji opakowań.", blad));
+            }
         }
 
         #endregion
