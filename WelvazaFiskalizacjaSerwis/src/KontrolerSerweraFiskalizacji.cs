@@ -210,7 +210,7 @@ namespace Welvaza.Fiskalizacja.Serwis
             var nazwaUrzadzenia = ustawieniaUrzadzenia.NazwaUrzadzenia;
             var polaczenie = ustawieniaUrzadzenia.FabrykaPolaczenia.ZwrocPolaczenie();
             var sterownik = ustawieniaUrzadzenia.FabrykaSterownikow.ZwrocSterownikFiskalizacji(polaczenie);
-            return new UrzadzenieFiskalne(sterownik, nazwaUrzadzenia, ustawieniaUrzadzenia.CzyDomyslna); ;
+            return new UrzadzenieFiskalne(sterownik, nazwaUrzadzenia, ustawieniaUrzadzenia.CzyDomyslna);
         }
 
         /// <summary>

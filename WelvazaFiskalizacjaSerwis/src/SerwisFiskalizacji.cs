@@ -143,11 +143,11 @@ namespace Welvaza.Fiskalizacja.Serwis
 
         private void ZamknijKanal()
         {
-            foreach (var chanelBase in ChannelServices.RegisteredChannels)
+            foreach (var kanal in ChannelServices.RegisteredChannels)
             {
                 try
                 {
-                    ChannelServices.UnregisterChannel(chanelBase);
+                    ChannelServices.UnregisterChannel(kanal);
                 }
                 catch (Exception e)
                 {
