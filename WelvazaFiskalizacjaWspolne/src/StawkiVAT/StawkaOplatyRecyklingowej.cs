@@ -44,13 +44,13 @@ namespace Welvaza.Fiskalizacja.Wspolne.StawkiVAT
         }
 
         /// <summary>
-        /// Wartość mówiąca czy urządzenie obługuje opłatę recyklingową
+        /// Wartość mówiąca czy urządzenie obsługuje opłatę recyklingową
         /// </summary>
         public bool ObslugujOplate { get => m_obslugujOplate; }
 
         /// <summary>
         /// Wartość mówiąca czy urządzenie fiskalizuje opłaty recyklingowe w transakcjach w technicznym zerze
         /// </summary>
-        public bool FiskalizujWTechicznymZerze { get => m_fiskalizujWTechnicznymZerze; }
+        public bool FiskalizujWTechnicznymZerze { get => m_fiskalizujWTechnicznymZerze; }
     }
 }
