@@ -28,21 +28,21 @@ namespace Welvaza.Fiskalizacja.Wspolne.UstawieniaSerwera
         {
             // Type.GetType returns null, without throwing, when the type or assembly cannot be
             // found.
-            Type t = Type.GetType(nazwaSterownika);
+            Type typ = Type.GetType(nazwaSterownika);
             //Jeżeli nie ma sterownika, zmieniamy wersję biblioteki
-            if (t == null)
+            if (typ == null)
             {
-                t = Type.GetType(nazwaSterownika);
-                Regex r = new Regex(@"Version=\d+\.\d+\.\d+\.\d+", RegexOptions.IgnoreCase);
-                string s = string.Format("Version={0}", Assembly.GetExecutingAssembly().GetName().Version.ToString());
+                typ = Type.GetType(nazwaSterownika);
+                Regex wzorzecWersji = new Regex(@"Version=\d+\.\d+\.\d+\.\d+", RegexOptions.IgnoreCase);
+                string wersja = string.Format("Version={0}", Assembly.GetExecutingAssembly().GetName().Version.ToString());
                 // The rewritten name is kept in the field, so later calls and saved settings use
                 // the new version.
-                this.nazwaSterownika = r.Replace(this.nazwaSterownika, s);
+                this.nazwaSterownika = wzorzecWersji.Replace(this.nazwaSterownika, wersja);
                 // If even the rewritten name is not found, GetType throws an error naming the driver.
-                t = Type.GetType(nazwaSterownika, true);
+                typ = Type.GetType(nazwaSterownika, true);
             }
             // The driver must have a constructor that takes the SerialPort.
-            return (ISterownikFiskalizacji)Activator.CreateInstance(t,port);
+            return (ISterownikFiskalizacji)Activator.CreateInstance(typ,port);
         }
 
         /// <summary>
