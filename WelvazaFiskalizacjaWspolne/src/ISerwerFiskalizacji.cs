@@ -44,9 +44,10 @@ namespace Welvaza.Fiskalizacja.Wspolne
         int RozpocznijFiskalizacje(int tokenRezerwacji, int idParagonu);
 
         /// <summary>
-        /// Same as the two-argument form, but also passes extra document lines to print.
+        /// Same as the two-argument form, but also passes the document data (invoice, buyer, extra
+        /// lines) to print.
         /// </summary>
-        int RozpocznijFiskalizacje(int tokenRezerwacji, int idParagonu, DokumentFiskalny dodatkoweLinie);
+        int RozpocznijFiskalizacje(int tokenRezerwacji, int idParagonu, DokumentFiskalny dokument);
 
         /// <summary>
         /// Registers one item within an online task started by RozpocznijFiskalizacje.
