@@ -67,15 +67,15 @@ namespace Welvaza.Fiskalizacja.Serwer
             DateTime czasTeraz = DateTime.Now;
             lock (zadania)
             {
-                foreach (var zadanieARozpoznanie in zadania)
+                foreach (var pozycja in zadania)
                 {
-                    IDostawcaStanuZadaniaFiskalizacji ddostawca = zadanieARozpoznanie.Value;
+                    IDostawcaStanuZadaniaFiskalizacji zadanie = pozycja.Value;
                     // Tasks without an end time are never removed, however old they are.
-                    if (ddostawca.CzasZakonczenia.HasValue)
+                    if (zadanie.CzasZakonczenia.HasValue)
                     {
-                        if (czasTeraz - ddostawca.CzasZakonczenia.Value > this.maksymalnyCzasZyciaZadania)
+                        if (czasTeraz - zadanie.CzasZakonczenia.Value > this.maksymalnyCzasZyciaZadania)
                         {
-                            kluczeDoUsuniecia.Add(zadanieARozpoznanie.Key);
+                            kluczeDoUsuniecia.Add(pozycja.Key);
                         }
                     }
                 }
