@@ -165,7 +165,7 @@ namespace Welvaza.Fiskalizacja.Serwer
         public int RozpocznijFiskalizacje(int tokenRezerwacji, int idParagonu)
         {
             return this.RozpocznijFiskalizacje(tokenRezerwacji, idParagonu,
-                (DokumentFiskalny)null);
+                null);
         }
 
         public int RozpocznijFiskalizacje(int tokenRezerwacji, int idParagonu,

@@ -305,9 +305,8 @@ namespace Welvaza.Fiskalizacja.Serwer
             log.DebugFormat("Dodawanie do kolejki zadania {0}", zadanie);
             lock (syncRoot)
             {
-                // Throws InvalidCastException if the job does not implement
-                // IWykonawcaZadaniaFiskalizacji. The flag is set after the lock is released.
-                kolejkaZadanFiskalizacji.Enqueue((IWykonawcaZadaniaFiskalizacji)zadanie);
+                // The flag is set after the lock is released.
+                kolejkaZadanFiskalizacji.Enqueue(zadanie);
             }
             flagaNowegoZadania.Set();
         }
