@@ -21,9 +21,9 @@ namespace Welvaza.Fiskalizacja.Serwer
         IStanUrzadzeniaFiskalnego Stan { get; set; }
 
         /// <summary>
-        /// Metoda służąca do zlecania wykonania zadań na urządzeniu fiskalnym. Zadania są wykonywane w kolejności wzroczystej.
+        /// Metoda służąca do zlecania wykonania zadań na urządzeniu fiskalnym. Zadania są wykonywane w kolejności dodania.
         /// </summary>
-        /// <param name="zadanie">Zadanie do wyknnaia na urządzeniu.</param>
+        /// <param name="zadanie">Zadanie do wykonania na urządzeniu.</param>
         void DodajZadanieDoKolejki(IZadanieFiskalizacji zadanie);
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace Welvaza.Fiskalizacja.Serwer
         /// <summary>
         /// Programuje dane nagłówka drukarki.
         /// </summary>
-        /// <param name="linieNaglowka">Nowa treść nagłowka</param>
+        /// <param name="linieNaglowka">Nowa treść nagłówka</param>
         void ProgramujNaglowek(IEnumerable<string> linieNaglowka);
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace Welvaza.Fiskalizacja.Serwer.StanyUrzadzeniaFiskalnego
     {
         IUrzadzenieFiskalne Urzadzenie { get; }
         /// <summary>
-        /// Zarezerwowuje stanowisko na urządzeniu fiskalnym. Jeśli stanowisko jest już zarezerwowane to wywołanie zwraca
+        /// Rezerwuje stanowisko na urządzeniu fiskalnym. Jeśli stanowisko jest już zarezerwowane to wywołanie zwraca
         ///  -1, w przeciwnym razie zwraca token służący do zwolnienia stanowiska.
         /// </summary>
         /// <returns>-1 lub token służący do zwolnienia zarezerwowanego stanowiska.</returns>
@@ -23,7 +23,7 @@ namespace Welvaza.Fiskalizacja.Serwer.StanyUrzadzeniaFiskalnego
         /// <param name="token">Token nadany przez metodę Zarezerwuj.</param>
         void Zwolnij(int token);
         /// <summary>
-        /// Wymuszenie pozostania w stanie wykonywania operacji fiskalnych. Jeśli wykonujemy operację wieloetapową, którer
+        /// Wymuszenie pozostania w stanie wykonywania operacji fiskalnych. Jeśli wykonujemy operację wieloetapową, którą
         /// chcemy wykonać bez przeszkód, najpierw wykonujemy polecenie Zarezerwuj a po jego udanym wykonaniu operacji fiskalnej
         /// zwalniamy stanowisko poleceniem Zwolnij.
         /// </summary>
@@ -69,7 +69,7 @@ namespace Welvaza.Fiskalizacja.Serwer.StanyUrzadzeniaFiskalnego
         /// </summary>
         void WykonajZadanie(IWykonawcaZadaniaFiskalizacji zadanie);
         /// <summary>
-        /// Zaprogramowanie nagłowka drukarki.
+        /// Zaprogramowanie nagłówka drukarki.
         /// </summary>
         /// <param name="linieNaglowka">nowy nagłówek.</param>
         void ProgramujNaglowek(IEnumerable<string> linieNaglowka);

@@ -4,7 +4,7 @@ using Welvaza.Fiskalizacja.Wspolne;
 namespace Welvaza.Fiskalizacja.Serwer.ZadaniaFiskalizacji
 {
     /// <summary>
-    /// Użytkownik radzadania może zapytać o status. Zwraca informacje o postępie prac.
+    /// Zlecający zadanie może zapytać o status. Zwraca informacje o postępie prac.
     /// </summary>
     public interface IDostawcaStanuZadaniaFiskalizacji
     {
@@ -25,7 +25,7 @@ namespace Welvaza.Fiskalizacja.Serwer.ZadaniaFiskalizacji
         String NazwaUrzadzenia { get; }
 
         /// <summary>
-        /// Zwraca nazwę stanowska, z którego zadanie zostało zlecone.
+        /// Zwraca nazwę stanowiska, z którego zadanie zostało zlecone.
         /// </summary>
         String NazwaStanowiska { get; }
 

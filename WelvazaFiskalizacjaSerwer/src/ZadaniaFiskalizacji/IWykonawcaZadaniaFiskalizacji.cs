@@ -1,7 +1,7 @@
 namespace Welvaza.Fiskalizacja.Serwer.ZadaniaFiskalizacji
 {
     /// <summary>
-    /// Abstrakcyjny interfejs należący do wzorca projektowego P.O.L.E.C.E.N.I.E..
+    /// Abstrakcyjny interfejs należący do wzorca projektowego Polecenie.
     /// Zadania wykonywane przez drukarkę fiskalną powinny implementować poniższy interfejs.
     /// </summary>
     public interface IWykonawcaZadaniaFiskalizacji
