@@ -78,7 +78,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
 
         private readonly bool m_czyMera;
 
-        private bool m_czyObslugujeDrukoawnieNIPuNabywcy;
+        private bool m_czyObslugujeDrukowanieNIPuNabywcy;
         static readonly byte[] prefixKomendyIdNabywcy = { ESC, (byte)'K' };
 
         private DokumentFiskalny m_dokumentFiskalny;
@@ -1071,7 +1071,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
 
             // The buyer NIP line goes only on receipts, and only for models flagged in
             // SprawdzCzyMera.
-            if (!m_faktura && m_czyObslugujeDrukoawnieNIPuNabywcy)
+            if (!m_faktura && m_czyObslugujeDrukowanieNIPuNabywcy)
             {
                 WyslijKomendeIdNabywcy(nrIdNabywcy);
             }
@@ -1383,14 +1383,14 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
 
             var numerModelu = Convert.ToInt32(ack);
 
-            m_czyObslugujeDrukoawnieNIPuNabywcy = MODELE_MERA.Contains(numerModelu);
+            m_czyObslugujeDrukowanieNIPuNabywcy = MODELE_MERA.Contains(numerModelu);
 
             ack = Czytaj();
 
             // Model 129 prints the buyer NIP only when that following byte is 3 or more.
             if (numerModelu == 129)
             {
-                m_czyObslugujeDrukoawnieNIPuNabywcy = Convert.ToInt32(ack) >= 3;
+                m_czyObslugujeDrukowanieNIPuNabywcy = Convert.ToInt32(ack) >= 3;
             }
          
             return true;
