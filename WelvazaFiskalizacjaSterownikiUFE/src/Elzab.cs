@@ -904,10 +904,10 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
         private void WyslijKomendePodsumowaniaParagonu()
         {
             log.Debug("Podsumowywanie paragonu");
-            var wplaconaKwota = (UInt32)(this.suma * 100.0m);
+            var sumaParagonu = (UInt32)(this.suma * 100.0m);
 
             var komenda = new List<byte>(prefiksKomendyPodsumowaniaParagonu);
-            komenda.AddRange(BitConverter.GetBytes(wplaconaKwota));
+            komenda.AddRange(BitConverter.GetBytes(sumaParagonu));
             WyslijNaPort(komenda.ToArray());
         }
 
@@ -1358,8 +1358,8 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
 
             string zarezerwowane = new string(' ', 13);
             komenda.AddRange(kodowanie.GetBytes(zarezerwowane));
-            var reszta = (UInt32)(wartosc * 100.0m);
-            komenda.AddRange(BitConverter.GetBytes(reszta));
+            var kwota = (UInt32)(wartosc * 100.0m);
+            komenda.AddRange(BitConverter.GetBytes(kwota));
 
             return komenda.ToArray();
         }
@@ -1373,24 +1373,24 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
             var komenda = new List<byte>(komendaSprawdzeniaTypuDrukarki);
             WyslijNaPort(komenda.ToArray());
 
-            var ack = Czytaj();
-            if (ack == NAK)
+            var odpowiedz = Czytaj();
+            if (odpowiedz == NAK)
             {
                 return false;
             }
 
-            ack = Czytaj();
+            odpowiedz = Czytaj();
 
-            var numerModelu = Convert.ToInt32(ack);
+            var numerModelu = Convert.ToInt32(odpowiedz);
 
             m_czyObslugujeDrukowanieNIPuNabywcy = MODELE_MERA.Contains(numerModelu);
 
-            ack = Czytaj();
+            odpowiedz = Czytaj();
 
             // Model 129 prints the buyer NIP only when that following byte is 3 or more.
             if (numerModelu == 129)
             {
-                m_czyObslugujeDrukowanieNIPuNabywcy = Convert.ToInt32(ack) >= 3;
+                m_czyObslugujeDrukowanieNIPuNabywcy = Convert.ToInt32(odpowiedz) >= 3;
             }
          
             return true;
