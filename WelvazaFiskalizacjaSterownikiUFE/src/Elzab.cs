@@ -698,7 +698,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
         {
             if (log.IsDebugEnabled)
             {
-                log.DebugFormat("Wysyłanie: {0}", ZamienBajtyNa(komenda));
+                log.DebugFormat("Wysyłanie: {0}", ZamienBajtyNaHex(komenda));
             }
             try
             {
@@ -723,7 +723,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
         /// <summary>
         /// Two uppercase hex digits per byte with no separators, so {27, 33} gives "1B21".
         /// </summary>
-        private static string ZamienBajtyNa(byte[] komenda)
+        private static string ZamienBajtyNaHex(byte[] komenda)
         {
             var sb = new StringBuilder();
             foreach (var bajt in komenda)
@@ -1140,8 +1140,8 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
 
                 var rozdzielone = linia.Split(';');
 
-                string tresc = elzab_ZwrocLinie(rozdzielone);
-                byte typ = elzab_ZwrocTypKomunikatu(rozdzielone);
+                string tresc = ZwrocLinie(rozdzielone);
+                byte typ = ZwrocTypKomunikatu(rozdzielone);
 
                 komenda.Add(typ);
                 // The text is cut or space-padded to the width for its type. Types outside 48 to
@@ -1277,7 +1277,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
             return dlugosc;
         }
 
-        private string elzab_ZwrocLinie(string[] rozdzielone)
+        private string ZwrocLinie(string[] rozdzielone)
         {
             if (rozdzielone.Length == 1)
             {
@@ -1297,7 +1297,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
                 return tresc.ToString();
             }
         }
-        private byte elzab_ZwrocTypKomunikatu(string[] rozdzielone)
+        private byte ZwrocTypKomunikatu(string[] rozdzielone)
         {
             if (rozdzielone.Length == 1)
             {
