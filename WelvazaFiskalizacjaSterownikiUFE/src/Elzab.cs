@@ -268,8 +268,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
             }
             else
             {
-                var bajty = new List<byte>(komendaOtwarciaFaktury);
-                WyslijNaPort(bajty.ToArray());
+                WyslijNaPort(komendaOtwarciaFaktury);
             }
 
             odpowiedz = Czytaj();
@@ -822,7 +821,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
 
             // The packaging total is rounded to 2 places, added on a sale and subtracted on a
             // return.
-            sumaOpakowan += decimal.Round(opakowanie.Cena * (decimal)opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero);
+            sumaOpakowan += decimal.Round(opakowanie.Cena * opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero);
         }
 
         /// <summary>
@@ -872,7 +871,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
                 throw new ElzabException("Nieznany błąd podczas zwrotu opakowania", status);
             }
 
-            sumaOpakowan -= decimal.Round(opakowanie.Cena * (decimal)opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero);
+            sumaOpakowan -= decimal.Round(opakowanie.Cena * opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero);
         }
 
         public void ProgramujNaglowek(IEnumerable<string> linieNaglowka)
@@ -955,7 +954,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
         {
             var komenda = new List<byte>(komendaWydrukuNumeruParagonu);
             komenda.AddRange(kodowanie.GetBytes(PrzytnijString(numerParagonu, 32)));
-            komenda.Add((byte)0xA);
+            komenda.Add(0xA);
             
             WyslijNaPort(komenda.ToArray());
         }
@@ -1148,7 +1147,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
                 // 63 get width 0, so only the type byte and the line feed are sent.
                 komenda.AddRange(kodowanie.GetBytes(PrzytnijString(tresc, DlugoscDodatkowejLinii(typ))));
 
-                komenda.Add((byte) 0x0A);
+                komenda.Add(0x0A);
 
                 if (typ != 0)
                     WyslijNaPort(komenda.ToArray());
@@ -1370,8 +1369,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
         /// </summary>
         private bool SprawdzCzyMera()
         {
-            var komenda = new List<byte>(komendaSprawdzeniaTypuDrukarki);
-            WyslijNaPort(komenda.ToArray());
+            WyslijNaPort(komendaSprawdzeniaTypuDrukarki);
 
             var odpowiedz = Czytaj();
             if (odpowiedz == NAK)
