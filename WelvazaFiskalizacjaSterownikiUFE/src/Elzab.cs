@@ -78,7 +78,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
 
         private readonly bool m_czyMera;
 
-        private bool m_czyObslugujeDrukoawnieNIPuNabywcy;
+        private bool m_czyObslugujeDrukowanieNIPuNabywcy;
         static readonly byte[] prefixKomendyIdNabywcy = { ESC, (byte)'K' };
 
         private DokumentFiskalny m_dokumentFiskalny;
@@ -268,8 +268,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
             }
             else
             {
-                var bajty = new List<byte>(komendaOtwarciaFaktury);
-                WyslijNaPort(bajty.ToArray());
+                WyslijNaPort(komendaOtwarciaFaktury);
             }
 
             odpowiedz = Czytaj();
@@ -698,7 +697,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
         {
             if (log.IsDebugEnabled)
             {
-                log.DebugFormat("Wysyłanie: {0}", ZamienBajtyNa(komenda));
+                log.DebugFormat("Wysyłanie: {0}", ZamienBajtyNaHex(komenda));
             }
             try
             {
@@ -723,7 +722,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
         /// <summary>
         /// Two uppercase hex digits per byte with no separators, so {27, 33} gives "1B21".
         /// </summary>
-        private static string ZamienBajtyNa(byte[] komenda)
+        private static string ZamienBajtyNaHex(byte[] komenda)
         {
             var sb = new StringBuilder();
             foreach (var bajt in komenda)
@@ -822,7 +821,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
 
             // The packaging total is rounded to 2 places, added on a sale and subtracted on a
             // return.
-            sumaOpakowan += decimal.Round(opakowanie.Cena * (decimal)opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero);
+            sumaOpakowan += decimal.Round(opakowanie.Cena * opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero);
         }
 
         /// <summary>
@@ -872,7 +871,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
                 throw new ElzabException("Nieznany błąd podczas zwrotu opakowania", status);
             }
 
-            sumaOpakowan -= decimal.Round(opakowanie.Cena * (decimal)opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero);
+            sumaOpakowan -= decimal.Round(opakowanie.Cena * opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero);
         }
 
         public void ProgramujNaglowek(IEnumerable<string> linieNaglowka)
@@ -904,10 +903,10 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
         private void WyslijKomendePodsumowaniaParagonu()
         {
             log.Debug("Podsumowywanie paragonu");
-            var wplaconaKwota = (UInt32)(this.suma * 100.0m);
+            var sumaParagonu = (UInt32)(this.suma * 100.0m);
 
             var komenda = new List<byte>(prefiksKomendyPodsumowaniaParagonu);
-            komenda.AddRange(BitConverter.GetBytes(wplaconaKwota));
+            komenda.AddRange(BitConverter.GetBytes(sumaParagonu));
             WyslijNaPort(komenda.ToArray());
         }
 
@@ -955,7 +954,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
         {
             var komenda = new List<byte>(komendaWydrukuNumeruParagonu);
             komenda.AddRange(kodowanie.GetBytes(PrzytnijString(numerParagonu, 32)));
-            komenda.Add((byte)0xA);
+            komenda.Add(0xA);
             
             WyslijNaPort(komenda.ToArray());
         }
@@ -1071,7 +1070,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
 
             // The buyer NIP line goes only on receipts, and only for models flagged in
             // SprawdzCzyMera.
-            if (!m_faktura && m_czyObslugujeDrukoawnieNIPuNabywcy)
+            if (!m_faktura && m_czyObslugujeDrukowanieNIPuNabywcy)
             {
                 WyslijKomendeIdNabywcy(nrIdNabywcy);
             }
@@ -1140,15 +1139,15 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
 
                 var rozdzielone = linia.Split(';');
 
-                string tresc = elzab_ZwrocLinie(rozdzielone);
-                byte typ = elzab_ZwrocTypKomunikatu(rozdzielone);
+                string tresc = ZwrocLinie(rozdzielone);
+                byte typ = ZwrocTypKomunikatu(rozdzielone);
 
                 komenda.Add(typ);
                 // The text is cut or space-padded to the width for its type. Types outside 48 to
                 // 63 get width 0, so only the type byte and the line feed are sent.
                 komenda.AddRange(kodowanie.GetBytes(PrzytnijString(tresc, DlugoscDodatkowejLinii(typ))));
 
-                komenda.Add((byte) 0x0A);
+                komenda.Add(0x0A);
 
                 if (typ != 0)
                     WyslijNaPort(komenda.ToArray());
@@ -1277,7 +1276,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
             return dlugosc;
         }
 
-        private string elzab_ZwrocLinie(string[] rozdzielone)
+        private string ZwrocLinie(string[] rozdzielone)
         {
             if (rozdzielone.Length == 1)
             {
@@ -1297,7 +1296,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
                 return tresc.ToString();
             }
         }
-        private byte elzab_ZwrocTypKomunikatu(string[] rozdzielone)
+        private byte ZwrocTypKomunikatu(string[] rozdzielone)
         {
             if (rozdzielone.Length == 1)
             {
@@ -1358,8 +1357,8 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
 
             string zarezerwowane = new string(' ', 13);
             komenda.AddRange(kodowanie.GetBytes(zarezerwowane));
-            var reszta = (UInt32)(wartosc * 100.0m);
-            komenda.AddRange(BitConverter.GetBytes(reszta));
+            var kwota = (UInt32)(wartosc * 100.0m);
+            komenda.AddRange(BitConverter.GetBytes(kwota));
 
             return komenda.ToArray();
         }
@@ -1370,27 +1369,26 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.Elzab
         /// </summary>
         private bool SprawdzCzyMera()
         {
-            var komenda = new List<byte>(komendaSprawdzeniaTypuDrukarki);
-            WyslijNaPort(komenda.ToArray());
+            WyslijNaPort(komendaSprawdzeniaTypuDrukarki);
 
-            var ack = Czytaj();
-            if (ack == NAK)
+            var odpowiedz = Czytaj();
+            if (odpowiedz == NAK)
             {
                 return false;
             }
 
-            ack = Czytaj();
+            odpowiedz = Czytaj();
 
-            var numerModelu = Convert.ToInt32(ack);
+            var numerModelu = Convert.ToInt32(odpowiedz);
 
-            m_czyObslugujeDrukoawnieNIPuNabywcy = MODELE_MERA.Contains(numerModelu);
+            m_czyObslugujeDrukowanieNIPuNabywcy = MODELE_MERA.Contains(numerModelu);
 
-            ack = Czytaj();
+            odpowiedz = Czytaj();
 
             // Model 129 prints the buyer NIP only when that following byte is 3 or more.
             if (numerModelu == 129)
             {
-                m_czyObslugujeDrukoawnieNIPuNabywcy = Convert.ToInt32(ack) >= 3;
+                m_czyObslugujeDrukowanieNIPuNabywcy = Convert.ToInt32(odpowiedz) >= 3;
             }
          
             return true;
