@@ -499,39 +499,39 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         /// <returns></returns>
         public static string MnemonikPolecenia(TypOperacjiPosnet typOperacji)
         {
-            string mnemokik = string.Empty;
+            string mnemonik = string.Empty;
 
             switch (typOperacji)
             {
-                case TypOperacjiPosnet.OtwieranieSzuflady: mnemokik = "opendrwr"; break;
-                case TypOperacjiPosnet.RaportDobowy: mnemokik = "dailyrep"; break;
-                case TypOperacjiPosnet.RozpoczecieParagonu: mnemokik = "trinit"; break;
-                case TypOperacjiPosnet.RozpoczecieFaktury: mnemokik = "trfvinit"; break;
-                case TypOperacjiPosnet.LiniaTransakcji: mnemokik = "trline"; break;
-                case TypOperacjiPosnet.RozpoczecieTransakcjiOpakowan: mnemokik = "trpackinit"; break;
-                case TypOperacjiPosnet.LiniaOpakowan: mnemokik = "trpack"; break;
-                case TypOperacjiPosnet.WydrukOpakowaniaNaKoncu: mnemokik = "trpackprnend"; break;
-                case TypOperacjiPosnet.ZakonczenieTransakcji: mnemokik = "trend"; break;
-                case TypOperacjiPosnet.AnulowanieTransakcji: mnemokik = "prncancel"; break;
-                case TypOperacjiPosnet.DodatkoweLinie: mnemokik = "trftrln"; break;
-                case TypOperacjiPosnet.ZakonczenieStopki: mnemokik = "trftrend"; break;
-                case TypOperacjiPosnet.StatusOgolnyScomm: mnemokik = "scomm"; break;
-                case TypOperacjiPosnet.StatusOgolnySdev: mnemokik = "sdev"; break;
-                case TypOperacjiPosnet.StatusMechanizmu: mnemokik = "sprn"; break;
-                case TypOperacjiPosnet.OdczytStawekPTU: mnemokik = "vatget"; break;
-                case TypOperacjiPosnet.TypWersjaOprogramowania: mnemokik = "sid"; break;
-                case TypOperacjiPosnet.PokazPodsume: mnemokik = "showsubtotal"; break;
-                case TypOperacjiPosnet.FormaPlatnosci: mnemokik = "trpayment"; break;
-                case TypOperacjiPosnet.AsyncStatusOgolnySdev: mnemokik = "!sdev"; break;
-                case TypOperacjiPosnet.AsyncStatusMechanizmu: mnemokik = "!sprn"; break;
-                case TypOperacjiPosnet.DrukowanieNipuNabywcy: mnemokik = "trnipset"; break; 
-                case TypOperacjiPosnet.SameOpakowania: mnemokik = "trcancel"; break;
-                case TypOperacjiPosnet.RozpoczecieFormatki: mnemokik = "formstart"; break;
-                case TypOperacjiPosnet.LiniaFormatki: mnemokik = "formline"; break;
-                case TypOperacjiPosnet.ZakonczenieFormatki: mnemokik = "formend"; break;
+                case TypOperacjiPosnet.OtwieranieSzuflady: mnemonik = "opendrwr"; break;
+                case TypOperacjiPosnet.RaportDobowy: mnemonik = "dailyrep"; break;
+                case TypOperacjiPosnet.RozpoczecieParagonu: mnemonik = "trinit"; break;
+                case TypOperacjiPosnet.RozpoczecieFaktury: mnemonik = "trfvinit"; break;
+                case TypOperacjiPosnet.LiniaTransakcji: mnemonik = "trline"; break;
+                case TypOperacjiPosnet.RozpoczecieTransakcjiOpakowan: mnemonik = "trpackinit"; break;
+                case TypOperacjiPosnet.LiniaOpakowan: mnemonik = "trpack"; break;
+                case TypOperacjiPosnet.WydrukOpakowaniaNaKoncu: mnemonik = "trpackprnend"; break;
+                case TypOperacjiPosnet.ZakonczenieTransakcji: mnemonik = "trend"; break;
+                case TypOperacjiPosnet.AnulowanieTransakcji: mnemonik = "prncancel"; break;
+                case TypOperacjiPosnet.DodatkoweLinie: mnemonik = "trftrln"; break;
+                case TypOperacjiPosnet.ZakonczenieStopki: mnemonik = "trftrend"; break;
+                case TypOperacjiPosnet.StatusOgolnyScomm: mnemonik = "scomm"; break;
+                case TypOperacjiPosnet.StatusOgolnySdev: mnemonik = "sdev"; break;
+                case TypOperacjiPosnet.StatusMechanizmu: mnemonik = "sprn"; break;
+                case TypOperacjiPosnet.OdczytStawekPTU: mnemonik = "vatget"; break;
+                case TypOperacjiPosnet.TypWersjaOprogramowania: mnemonik = "sid"; break;
+                case TypOperacjiPosnet.PokazPodsume: mnemonik = "showsubtotal"; break;
+                case TypOperacjiPosnet.FormaPlatnosci: mnemonik = "trpayment"; break;
+                case TypOperacjiPosnet.AsyncStatusOgolnySdev: mnemonik = "!sdev"; break;
+                case TypOperacjiPosnet.AsyncStatusMechanizmu: mnemonik = "!sprn"; break;
+                case TypOperacjiPosnet.DrukowanieNipuNabywcy: mnemonik = "trnipset"; break; 
+                case TypOperacjiPosnet.SameOpakowania: mnemonik = "trcancel"; break;
+                case TypOperacjiPosnet.RozpoczecieFormatki: mnemonik = "formstart"; break;
+                case TypOperacjiPosnet.LiniaFormatki: mnemonik = "formline"; break;
+                case TypOperacjiPosnet.ZakonczenieFormatki: mnemonik = "formend"; break;
             }
 
-            return mnemokik;
+            return mnemonik;
         }
 
         /// <summary>
@@ -921,17 +921,17 @@ namespace Fiskalizacja.SterownikiUF.Posnet
             // A null reply skips the emptiness check above and throws NullReferenceException here.
             if (odpowiedz[0] == STX)
             {
-                StringBuilder sb = new StringBuilder();
+                StringBuilder mnemonikPolecenia = new StringBuilder();
 
                 // odczytywanie nazwy polecenia
                 int i = 1;
                 while (i < odpowiedz.Count && odpowiedz[i] != TAB)
                 {
-                    sb.Append((char)odpowiedz[i++]);
+                    mnemonikPolecenia.Append((char)odpowiedz[i++]);
                 }
                 // The reply must echo the mnemonic of the command sent; this is how a reply is
                 // paired with its command.
-                if (typOperacji == TypPoleceniaEnum(sb.ToString()))
+                if (typOperacji == TypPoleceniaEnum(mnemonikPolecenia.ToString()))
                 {
                     if (i < odpowiedz.Count)
                     {
@@ -1042,15 +1042,15 @@ namespace Fiskalizacja.SterownikiUF.Posnet
 
             if (odpowiedz[0] == STX)
             {
-                StringBuilder sb = new StringBuilder();
+                StringBuilder mnemonikPolecenia = new StringBuilder();
 
                 // odczytywanie nazwy polecenia
                 int i = 1;
                 while (i < odpowiedz.Count && odpowiedz[i] != TAB)
                 {
-                    sb.Append((char)odpowiedz[i++]);
+                    mnemonikPolecenia.Append((char)odpowiedz[i++]);
                 }
-                if (typOperacji == TypPoleceniaEnum(sb.ToString()))
+                if (typOperacji == TypPoleceniaEnum(mnemonikPolecenia.ToString()))
                 {
                     if (i < odpowiedz.Count)
                     {
@@ -1150,7 +1150,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
                 }
                 else
                 {
-                    throw new BladTransmisjiException(string.Format("Błędna ramka odpowiedzi drukarki - nieprawidłowy mnemonik polecenia - {0}", sb.ToString()));
+                    throw new BladTransmisjiException(string.Format("Błędna ramka odpowiedzi drukarki - nieprawidłowy mnemonik polecenia - {0}", mnemonikPolecenia.ToString()));
                 }
             }
             else
