@@ -1009,14 +1009,14 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         private void WyslijPlatnosc(int typ, decimal wplata, bool czyReszta)
         {
             string wplataStr    = string.Format("{0:0}", wplata);
-            string czyPlatnosc  = czyReszta ? "1" : "0";
+            string flagaReszty  = czyReszta ? "1" : "0";
             string typStr       = typ.ToString();
 
             PosnetTools.TypOperacjiPosnet typOperacji = PosnetTools.TypOperacjiPosnet.FormaPlatnosci;
             Dictionary<PosnetTools.ParametrPolecenia, string> parametry = new Dictionary<PosnetTools.ParametrPolecenia, string>();
             parametry.Add(PosnetTools.ParametrPolecenia.TypFormyPlatnosci,  typStr);
             parametry.Add(PosnetTools.ParametrPolecenia.WartoscWplaty,      wplataStr);
-            parametry.Add(PosnetTools.ParametrPolecenia.FlagaReszty,        czyPlatnosc);
+            parametry.Add(PosnetTools.ParametrPolecenia.FlagaReszty,        flagaReszty);
 
             List<byte> polecenie = PosnetTools.BudujPolecenie(typOperacji, parametry);
             SprawdzMozliwoscOdbioru();
@@ -1049,7 +1049,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         /// </summary>
         public void ZakonczFiskalizacje(int idParagonu, decimal wplaconaKwota, NumerIdentNabywcyFiskalizacja nrIdNabywcy)
         {
-            bool timeout = false;
+            bool odpowiedzOdebrana = false;
             PosnetTools.LogujInfo("Zakończenie transakcji");
 
             bool fakturujemy = m_dokumentFiskalny != null && m_dokumentFiskalny.Faktura;
@@ -1199,7 +1199,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
                         // rethrown.
                         if (e.Message.Equals("Błędna ramka odpowiedzi drukarki - nieprawidłowy mnemonik polecenia - trend"))
                         {
-                            timeout = true;
+                            odpowiedzOdebrana = true;
                             PosnetTools.LogujInfo("Podczas sprawdzania statusu SDEV odebrano odpowiedź kończącą transakcję");
                         }
                         else
@@ -1209,14 +1209,14 @@ namespace Fiskalizacja.SterownikiUF.Posnet
                     }
                 }
 
-                if (!timeout)
+                if (!odpowiedzOdebrana)
                 {
                     int blad = PosnetTools.ParsujOdpowiedz(PosnetTools.OdbierzOdpowiedz(port, PosnetTools.ETX), typOperacji);
                     if (blad != 0)
                     {
                         ObslugaBledu(blad, String.Format("Wystąpił nieznany błąd o kodzie {0} podczas zamykania transakcji.", blad));
                     }
-                    timeout = true;
+                    odpowiedzOdebrana = true;
                 }
 
                 // A document with sales gets the receipt footer. Without sales, the packaging-only
