@@ -286,7 +286,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         {
             PosnetStatusDev statusUrzadzen = SprawdzStatusSDEV(true);
 
-            if (statusUrzadzen.StatusUrzadzenia == 0)
+            if (statusUrzadzen.StatusUrzadzenia == StatusUrzadzeniaEnum.Gotowosc)
             {
                 PosnetTools.LogujInfo("Urządzenie gotowe do zakończenia transakcji");
             }
@@ -677,14 +677,14 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         {
             // The line value is rounded to 2 decimals before conversion. Example: 0.50 x 3 = 1.50,
             // which gives 150.
-            sumaOpakowanWydanych += Math.Round(opakowanie.Cena * (decimal)opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero) * 100;
+            sumaOpakowanWydanych += Math.Round(opakowanie.Cena * opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero) * 100;
             liczbaZafiskalizowanychPozycji++;
             CacheOpakowan.Add(new OperacjaNaOpakowaniu(opakowanie, RodzajOperacjiNaOpakowaniu.Sprzedaz));
         }
 
         public void ZwrotOpakowania(OpakowanieDokumentFiskalny opakowanie)
         {
-            sumaOpakowanPrzyjetych += Math.Round(opakowanie.Cena * (decimal)opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero) * 100;
+            sumaOpakowanPrzyjetych += Math.Round(opakowanie.Cena * opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero) * 100;
             liczbaZafiskalizowanychPozycji++;
             CacheOpakowan.Add(new OperacjaNaOpakowaniu(opakowanie, RodzajOperacjiNaOpakowaniu.Zwrot));
         }
@@ -801,7 +801,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
             // 0.505 becomes 51, and with quantity 2 the total is 102. This can differ from the
             // rounding used in SprzedazOpakowania.
             decimal cena = Math.Round(operacjaOpakowanie.Opakowanie.Cena, 2, MidpointRounding.AwayFromZero) * 100;
-            decimal brutto = cena * (decimal)operacjaOpakowanie.Opakowanie.Ilosc;
+            decimal brutto = cena * operacjaOpakowanie.Opakowanie.Ilosc;
 
             PosnetTools.TypOperacjiPosnet typOperacji = czyNaKoncu ? PosnetTools.TypOperacjiPosnet.WydrukOpakowaniaNaKoncu : PosnetTools.TypOperacjiPosnet.LiniaOpakowan;
             Dictionary<PosnetTools.ParametrPolecenia, string> parametry = new Dictionary<PosnetTools.ParametrPolecenia, string>();
@@ -979,7 +979,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
             PosnetStatusDev statusUrzadzen = SprawdzStatusSDEV(true);
             PosnetStatusMechanizm statusMechanizmu = SprawdzStatusMechanizmu(true);
 
-            if (statusUrzadzen.CzyUrzadzenieGotowe && statusUrzadzen.StatusUrzadzenia == 0 && !statusMechanizmu.BladMechanizmu)
+            if (statusUrzadzen.CzyUrzadzenieGotowe && statusUrzadzen.StatusUrzadzenia == StatusUrzadzeniaEnum.Gotowosc && !statusMechanizmu.BladMechanizmu)
             {
                 wynik = WynikPrzywracaniaPoBledzie.MoznaFiskalizowac;
             }

@@ -42,10 +42,9 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         {
             get
             {
-                // Compares the raw number with zero rather than a named member, so any nonzero
-                // value, known or not, counts as an error. For example 0 gives false and 5 gives
-                // true.
-                if ((int)this.status != 0) return true;
+                // Any value other than BrakBledu, known or not, counts as an error. For example 0
+                // gives false and 5 gives true.
+                if (this.status != StatusMechanizmuEnum.BrakBledu) return true;
                 return false;
             }
         }
