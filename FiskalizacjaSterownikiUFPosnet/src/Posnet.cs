@@ -165,7 +165,6 @@ namespace Fiskalizacja.SterownikiUF.Posnet
             int statusUrzadzenia = 0;
             bool podlaczonaLadowarka = false;
             bool kolejkaRozkazowPusta = false;
-            string opisStatusu = string.Empty;
 
             if (parametryOdpowiedzi.ContainsKey(PosnetTools.ParametrPolecenia.StatusUrzadzenia))
             {
@@ -304,7 +303,6 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         /// </summary>
         private void WyczyscBuforRecznie()
         {
-            int czasoczekiwania = port.ReadTimeout;
             try
             {
                 if (port.BytesToRead > 0)
