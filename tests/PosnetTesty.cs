@@ -10,7 +10,7 @@ using static Welvaza.Fiskalizacja.Testy.DrukarkaZastepcza;
 namespace Welvaza.Fiskalizacja.Testy
 {
     /// <summary>
-    /// Sterownik 004 (Posnet) utworzony tak jak w serwisie, na drukarce zastępczej
+    /// Sterownik Posnet utworzony tak jak w serwisie, na drukarce zastępczej
     /// (stubs/drukarka/posnet.py, stawki A=23, B=8, C=5, D=0, E=zw). Sumy i resztę liczy drukarka
     /// sama i zapisuje w logu wydruku.
     /// </summary>

@@ -21,7 +21,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         private bool kolejkaRozkazowPusta;
 
         /// <summary>
-        /// konstruktor wstawiaj¹cy wartoœci dla poszczególnych pól.
+        /// konstruktor wstawiający wartości dla poszczególnych pól.
         /// </summary>
         /// <param name="status">status urządzenia podany w postaci liczby.</param>
         /// <param name="ladowarka">informacja czy ladowarka jest podłączona do urządzenia.</param>

@@ -11,7 +11,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         private StatusMechanizmuEnum status;
 
         /// <summary>
-        /// konstruktor wstawiaj¹cy wartoœci dla poszczególnych pól.
+        /// konstruktor wstawiający wartości dla poszczególnych pól.
         /// </summary>
         /// <param name="statusInt">status mechanizmu drukarki</param>
         public PosnetStatusMechanizm(int statusInt)

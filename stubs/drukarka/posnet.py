@@ -1,6 +1,6 @@
 """Moduł protokołu POSNET drukarki zastępczej (stand-in, nie prawdziwe urządzenie).
 
-Odpowiada na każde polecenie, które wysyła sterownik 004 (Posnet.cs, PosnetTools.cs), w jego
+Odpowiada na każde polecenie, które wysyła sterownik Posnet (Posnet.cs, PosnetTools.cs), w jego
 ramkach: STX, mnemonik polecenia, TAB, pola "xxWARTOŚĆ" zakończone TAB, '#', CRC-16 (wielomian
 0x1021, start 0) z mnemonika i pól jako 4 cyfry szesnastkowe, ETX; tekst w cp1250. Odpowiedź ma tę
 samą budowę: mnemonik, pola odpowiedzi, a w razie błędu "?" i 4 cyfry kodu przed '#'. Status
