@@ -165,7 +165,6 @@ namespace Fiskalizacja.SterownikiUF.Posnet
             int statusUrzadzenia = 0;
             bool podlaczonaLadowarka = false;
             bool kolejkaRozkazowPusta = false;
-            string opisStatusu = string.Empty;
 
             if (parametryOdpowiedzi.ContainsKey(PosnetTools.ParametrPolecenia.StatusUrzadzenia))
             {
@@ -286,7 +285,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         {
             PosnetStatusDev statusUrzadzen = SprawdzStatusSDEV(true);
 
-            if (statusUrzadzen.StatusUrzadzenia == 0)
+            if (statusUrzadzen.StatusUrzadzenia == StatusUrzadzeniaEnum.Gotowosc)
             {
                 PosnetTools.LogujInfo("Urządzenie gotowe do zakończenia transakcji");
             }
@@ -304,7 +303,6 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         /// </summary>
         private void WyczyscBuforRecznie()
         {
-            int czasoczekiwania = port.ReadTimeout;
             try
             {
                 if (port.BytesToRead > 0)
@@ -677,14 +675,14 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         {
             // The line value is rounded to 2 decimals before conversion. Example: 0.50 x 3 = 1.50,
             // which gives 150.
-            sumaOpakowanWydanych += Math.Round(opakowanie.Cena * (decimal)opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero) * 100;
+            sumaOpakowanWydanych += Math.Round(opakowanie.Cena * opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero) * 100;
             liczbaZafiskalizowanychPozycji++;
             CacheOpakowan.Add(new OperacjaNaOpakowaniu(opakowanie, RodzajOperacjiNaOpakowaniu.Sprzedaz));
         }
 
         public void ZwrotOpakowania(OpakowanieDokumentFiskalny opakowanie)
         {
-            sumaOpakowanPrzyjetych += Math.Round(opakowanie.Cena * (decimal)opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero) * 100;
+            sumaOpakowanPrzyjetych += Math.Round(opakowanie.Cena * opakowanie.Ilosc, 2, MidpointRounding.AwayFromZero) * 100;
             liczbaZafiskalizowanychPozycji++;
             CacheOpakowan.Add(new OperacjaNaOpakowaniu(opakowanie, RodzajOperacjiNaOpakowaniu.Zwrot));
         }
@@ -801,7 +799,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
             // 0.505 becomes 51, and with quantity 2 the total is 102. This can differ from the
             // rounding used in SprzedazOpakowania.
             decimal cena = Math.Round(operacjaOpakowanie.Opakowanie.Cena, 2, MidpointRounding.AwayFromZero) * 100;
-            decimal brutto = cena * (decimal)operacjaOpakowanie.Opakowanie.Ilosc;
+            decimal brutto = cena * operacjaOpakowanie.Opakowanie.Ilosc;
 
             PosnetTools.TypOperacjiPosnet typOperacji = czyNaKoncu ? PosnetTools.TypOperacjiPosnet.WydrukOpakowaniaNaKoncu : PosnetTools.TypOperacjiPosnet.LiniaOpakowan;
             Dictionary<PosnetTools.ParametrPolecenia, string> parametry = new Dictionary<PosnetTools.ParametrPolecenia, string>();
@@ -979,7 +977,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
             PosnetStatusDev statusUrzadzen = SprawdzStatusSDEV(true);
             PosnetStatusMechanizm statusMechanizmu = SprawdzStatusMechanizmu(true);
 
-            if (statusUrzadzen.CzyUrzadzenieGotowe && statusUrzadzen.StatusUrzadzenia == 0 && !statusMechanizmu.BladMechanizmu)
+            if (statusUrzadzen.CzyUrzadzenieGotowe && statusUrzadzen.StatusUrzadzenia == StatusUrzadzeniaEnum.Gotowosc && !statusMechanizmu.BladMechanizmu)
             {
                 wynik = WynikPrzywracaniaPoBledzie.MoznaFiskalizowac;
             }
@@ -1009,14 +1007,14 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         private void WyslijPlatnosc(int typ, decimal wplata, bool czyReszta)
         {
             string wplataStr    = string.Format("{0:0}", wplata);
-            string czyPlatnosc  = czyReszta ? "1" : "0";
+            string flagaReszty  = czyReszta ? "1" : "0";
             string typStr       = typ.ToString();
 
             PosnetTools.TypOperacjiPosnet typOperacji = PosnetTools.TypOperacjiPosnet.FormaPlatnosci;
             Dictionary<PosnetTools.ParametrPolecenia, string> parametry = new Dictionary<PosnetTools.ParametrPolecenia, string>();
             parametry.Add(PosnetTools.ParametrPolecenia.TypFormyPlatnosci,  typStr);
             parametry.Add(PosnetTools.ParametrPolecenia.WartoscWplaty,      wplataStr);
-            parametry.Add(PosnetTools.ParametrPolecenia.FlagaReszty,        czyPlatnosc);
+            parametry.Add(PosnetTools.ParametrPolecenia.FlagaReszty,        flagaReszty);
 
             List<byte> polecenie = PosnetTools.BudujPolecenie(typOperacji, parametry);
             SprawdzMozliwoscOdbioru();
@@ -1049,7 +1047,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         /// </summary>
         public void ZakonczFiskalizacje(int idParagonu, decimal wplaconaKwota, NumerIdentNabywcyFiskalizacja nrIdNabywcy)
         {
-            bool timeout = false;
+            bool odpowiedzOdebrana = false;
             PosnetTools.LogujInfo("Zakończenie transakcji");
 
             bool fakturujemy = m_dokumentFiskalny != null && m_dokumentFiskalny.Faktura;
@@ -1199,7 +1197,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
                         // rethrown.
                         if (e.Message.Equals("Błędna ramka odpowiedzi drukarki - nieprawidłowy mnemonik polecenia - trend"))
                         {
-                            timeout = true;
+                            odpowiedzOdebrana = true;
                             PosnetTools.LogujInfo("Podczas sprawdzania statusu SDEV odebrano odpowiedź kończącą transakcję");
                         }
                         else
@@ -1209,14 +1207,14 @@ namespace Fiskalizacja.SterownikiUF.Posnet
                     }
                 }
 
-                if (!timeout)
+                if (!odpowiedzOdebrana)
                 {
                     int blad = PosnetTools.ParsujOdpowiedz(PosnetTools.OdbierzOdpowiedz(port, PosnetTools.ETX), typOperacji);
                     if (blad != 0)
                     {
                         ObslugaBledu(blad, String.Format("Wystąpił nieznany błąd o kodzie {0} podczas zamykania transakcji.", blad));
                     }
-                    timeout = true;
+                    odpowiedzOdebrana = true;
                 }
 
                 // A document with sales gets the receipt footer. Without sales, the packaging-only

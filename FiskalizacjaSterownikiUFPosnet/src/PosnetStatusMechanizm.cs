@@ -11,7 +11,7 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         private StatusMechanizmuEnum status;
 
         /// <summary>
-        /// konstruktor wstawiaj¹cy wartoœci dla poszczególnych pól.
+        /// konstruktor wstawiający wartości dla poszczególnych pól.
         /// </summary>
         /// <param name="statusInt">status mechanizmu drukarki</param>
         public PosnetStatusMechanizm(int statusInt)
@@ -42,10 +42,9 @@ namespace Fiskalizacja.SterownikiUF.Posnet
         {
             get
             {
-                // Compares the raw number with zero rather than a named member, so any nonzero
-                // value, known or not, counts as an error. For example 0 gives false and 5 gives
-                // true.
-                if ((int)this.status != 0) return true;
+                // Any value other than BrakBledu, known or not, counts as an error. For example 0
+                // gives false and 5 gives true.
+                if (this.status != StatusMechanizmuEnum.BrakBledu) return true;
                 return false;
             }
         }
