@@ -989,9 +989,9 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 		}
 
 		public WynikPrzywracaniaPoBledzie SprawdzCzyMoznaFiskalizowac() {
-		    var flagaStatusowa = OdczytajStatusRozszerzony();
+		    var statusRozszerzony = OdczytajStatusRozszerzony();
 
-		    if ( flagaStatusowa.CzyMoznaFiskalizowac ) {
+		    if ( statusRozszerzony.CzyMoznaFiskalizowac ) {
 		        if ( ostatniaFiskalizacjaPoprawna ) {
 		            return WynikPrzywracaniaPoBledzie.MoznaFiskalizowac | WynikPrzywracaniaPoBledzie.OstatniaFiskalizacjaPoprawna;
 		        }
@@ -1024,7 +1024,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 			CzyscLinieWyswietlacza(1);
 		}
 
-		private void CzyscLinieWyswietlacza(int nrLiniii) {
+		private void CzyscLinieWyswietlacza(int nrLinii) {
 		    var poczatek = new byte[] {
 		        ESC, MFB, (byte) 'G', ESC, MFB1,
 		    };
@@ -1035,7 +1035,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 
 		    var komenda = new List<byte>(poczatek);
 		    // The line number becomes an ASCII digit: 0 gives '0' and 1 gives '1'.
-		    komenda.Add((byte) ((byte) '0' + nrLiniii));
+		    komenda.Add((byte) ((byte) '0' + nrLinii));
 		    komenda.AddRange(koniec);
 
 		    Wyslij(komenda.ToArray());
