@@ -300,7 +300,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 		    var nazwa = BudujNazwePozycji(nazwaPozycji);
 
 		    buforKomendy.AddRange(nazwa);
-		    buforKomendy.Add(0x00);
+		    buforKomendy.Add(NUL);
 
 		    var komentarz = BudujKomentarz(cena, ilosc, jednostkaMiary);
 		    buforKomendy.AddRange(komentarz);
@@ -350,7 +350,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 		    var nazwa = BudujNazwePozycji(nazwaPozycji);
 
 		    buforKomendy.AddRange(nazwa);
-		    buforKomendy.Add(0x00);
+		    buforKomendy.Add(NUL);
 
 		    if ( anulowanie )
                 buforKomendy.Add((byte) 'c');
@@ -388,9 +388,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 			var komentarzString = komentarz.ToString();
 			// Example: quantity 1.5, unit "KG", price 3.2 gives "1.500 kg * 3.20"; the comment is
 			// sent in lower case.
-			var komentarzDane = kodowanie.GetBytes(komentarzString.ToLower());
-
-			return komentarzDane;
+			return kodowanie.GetBytes(komentarzString.ToLower());
 		}
 
 		private static byte[] BudujNazwePozycji(string nazwa) {
@@ -400,9 +398,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 			// Names are sent in upper case, while the comment is sent in lower case.
 			nazwa = nazwa.ToUpper();
 
-			var nazwaDane = kodowanie.GetBytes(nazwa);
-
-			return nazwaDane;
+			return kodowanie.GetBytes(nazwa);
 		}
 
         public string ZwrocNazweProtokolu() {
@@ -914,7 +910,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
             Wyslij(komendaAutoTest);
             var odpowiedz = CzytajWieleBajtow(8);
 
-            return odpowiedz[0] == 27 && odpowiedz[1] == 'r' && odpowiedz[2] == 0x00 && odpowiedz[3] == 0x05;
+            return odpowiedz[0] == ESC && odpowiedz[1] == 'r' && odpowiedz[2] == 0x00 && odpowiedz[3] == 0x05;
         }
 
 
@@ -1002,7 +998,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 		}
 
 		private bool OdpowiedzNaPytanieOStatusOK(byte[] odpowiedz) {
-			return odpowiedz[0] == 27 && odpowiedz[1] == 'r' && odpowiedz[2] == 0x00 && odpowiedz[3] == 0x02;//komenda krótkiego statusu
+			return odpowiedz[0] == ESC && odpowiedz[1] == 'r' && odpowiedz[2] == 0x00 && odpowiedz[3] == 0x02;//komenda krótkiego statusu
 		}
 
 	    public void Dispose() {
@@ -1035,7 +1031,7 @@ namespace Welvaza.Fiskalizacja.SterownikiUF.UPOS {
 
 		    var komenda = new List<byte>(poczatek);
 		    // The line number becomes an ASCII digit: 0 gives '0' and 1 gives '1'.
-		    komenda.Add((byte) ((byte) '0' + nrLinii));
+		    komenda.Add((byte) ('0' + nrLinii));
 		    komenda.AddRange(koniec);
 
 		    Wyslij(komenda.ToArray());
