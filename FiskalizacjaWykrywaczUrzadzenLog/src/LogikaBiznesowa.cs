@@ -122,7 +122,7 @@ namespace Fiskalizacja.WykrywaczUrzadzen.LogikaBiznesowa
                 ustawieniaUrzadzeniaFiskalnego.NazwaUrzadzenia = string.Format("{0} {1}", przedrostek, i);
                 // Capped at 1000; if every number is taken the final name is still in use and
                 // validation fails.
-                while (i < 1000 && !CzyIstniejeNazwa(ustawieniaUrzadzeniaFiskalnego))
+                while (i < 1000 && !CzyNazwaWolna(ustawieniaUrzadzeniaFiskalnego))
                 {
                     ustawieniaUrzadzeniaFiskalnego.NazwaUrzadzenia = string.Format("{0} {1}", przedrostek, ++i);
                 }
@@ -131,17 +131,17 @@ namespace Fiskalizacja.WykrywaczUrzadzen.LogikaBiznesowa
             // The null check comes after the name was already read when dodawacLp is set.
             return ustawieniaUrzadzeniaFiskalnego != null
                 && !string.IsNullOrEmpty(ustawieniaUrzadzeniaFiskalnego.NazwaUrzadzenia)
-                 && CzyIstniejeNazwa(ustawieniaUrzadzeniaFiskalnego);
+                 && CzyNazwaWolna(ustawieniaUrzadzeniaFiskalnego);
         }
 
         private bool WalidujUrzadzenie(UstawieniaUrzadzeniaFiskalnego ustawieniaUrzadzeniaFiskalnego)
         {
             return WalidujUrzadzenie(ustawieniaUrzadzeniaFiskalnego, false);
         }
-        private bool CzyIstniejeNazwa(UstawieniaUrzadzeniaFiskalnego ustawieniaUrzadzeniaFiskalnego)
+        private bool CzyNazwaWolna(UstawieniaUrzadzeniaFiskalnego ustawieniaUrzadzeniaFiskalnego)
         {
 
-            // True when the name is free. Comparison is exact and case-sensitive.
+            // Comparison is exact and case-sensitive.
             return ustawieniaSerweraFiskalizacji.UstawieniaUrzadzen.Find(u => u.NazwaUrzadzenia == ustawieniaUrzadzeniaFiskalnego.NazwaUrzadzenia) == null;
 
         }
