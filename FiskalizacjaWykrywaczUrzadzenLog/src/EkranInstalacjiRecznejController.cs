@@ -78,11 +78,11 @@ namespace Fiskalizacja.WykrywaczUrzadzen.LogikaBiznesowa
 
 		private string ZwrocNazweSterownikaNaPodstawieTypu(string nazwaTypuSterownika)
 		{
-			foreach (KeyValuePair<string, string> kalkKeyValuePair in kontrolerKonfiguracji.LogikaBiznesowa.SlownikNazwSterownikow)
+			foreach (KeyValuePair<string, string> para in kontrolerKonfiguracji.LogikaBiznesowa.SlownikNazwSterownikow)
 			{
-				if (kalkKeyValuePair.Value == nazwaTypuSterownika)
+				if (para.Value == nazwaTypuSterownika)
 				{
-					return kalkKeyValuePair.Key;
+					return para.Key;
 				}
 			}
 			return string.Empty;
