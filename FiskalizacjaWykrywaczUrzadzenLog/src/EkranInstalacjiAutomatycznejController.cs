@@ -296,8 +296,7 @@ namespace Fiskalizacja.WykrywaczUrzadzen.LogikaBiznesowa
 					port.Open();
 					var sterownikFiskalizacji =
 						(ISterownikFiskalizacji) Activator.CreateInstance(Type.GetType(nazwaTypuSterownika), port);
-					bool testPomyslny = sterownikFiskalizacji.TestujPolaczenie();
-					return testPomyslny;
+					return sterownikFiskalizacji.TestujPolaczenie();
 				}
 				catch (ThreadAbortException)
 				{
