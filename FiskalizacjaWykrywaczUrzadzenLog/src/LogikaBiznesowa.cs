@@ -43,7 +43,7 @@ namespace Fiskalizacja.WykrywaczUrzadzen.LogikaBiznesowa
             kreatorKonfiguracjiController = new KreatorKonfiguracjiController(this);
         }
         #endregion
-        #region IDostawcaListyPOrtowSzeregowych Members
+        #region IDostawcaListyPortowSzeregowych Members
 
         public ICollection<string> DostepnePortyCOM
         {
