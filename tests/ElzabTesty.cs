@@ -9,7 +9,7 @@ using static Welvaza.Fiskalizacja.Testy.DrukarkaZastepcza;
 namespace Welvaza.Fiskalizacja.Testy
 {
     /// <summary>
-    /// Sterownik Elzab (część 003) utworzony tak jak w serwisie, na drukarce zastępczej z protokołem
+    /// Sterownik Elzab utworzony tak jak w serwisie, na drukarce zastępczej z protokołem
     /// elzab (stubs/drukarka/elzab.py, stawki A=23, B=8, C=5, D=0, E=zw).
     /// </summary>
     public class ElzabTesty

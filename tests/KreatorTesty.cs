@@ -17,7 +17,7 @@ using Xunit;
 namespace Welvaza.Fiskalizacja.Testy
 {
     /// <summary>
-    /// Kreator konfiguracji (część 008) tak, jak go łączy LogikaBiznesowa: okno z kontrolerami
+    /// Kreator konfiguracji tak, jak go łączy LogikaBiznesowa: okno z kontrolerami
     /// ekranów, klikane przez przyciski widoków. Okna potrzebują ekranu X, więc testy uruchamia się
     /// pod xvfb-run -a. Plik sfisk.conf powstaje obok biblioteki testów, tak jak w SerwisTesty,
     /// stąd wspólna kolekcja (bez równoległego uruchamiania).

@@ -9,7 +9,7 @@ using static Welvaza.Fiskalizacja.Testy.DrukarkaZastepcza;
 namespace Welvaza.Fiskalizacja.Testy
 {
     /// <summary>
-    /// Sterownik UPOS (część 006) utworzony tak, jak robi to serwis, na drukarce zastępczej
+    /// Sterownik UPOS utworzony tak, jak robi to serwis, na drukarce zastępczej
     /// mówiącej protokołem UPOS (stubs/drukarka/upos.py); wynik sprawdza log wydruku.
     /// </summary>
     public class UposTesty

@@ -1,7 +1,7 @@
 """Protokół Elzab drukarki zastępczej (stand-in, nie prawdziwe urządzenie).
 
-Moduł dla stubs/drukarka/drukarka.py (--protokol elzab). Odpowiada na polecenia sterownika części
-003 (Elzab.cs) dokładnie w takiej postaci, w jakiej sterownik je wysyła i odczytuje; układ bajtów
+Moduł dla stubs/drukarka/drukarka.py (--protokol elzab). Odpowiada na polecenia sterownika Elzab
+(Elzab.cs) dokładnie w takiej postaci, w jakiej sterownik je wysyła i odczytuje; układ bajtów
 wzięto z kodu sterownika, nie z dokumentacji producenta. Każde polecenie zaczyna się od ESC (0x1B):
 
   F6           typ drukarki          -> ACK, numer modelu (149), wersja (3)

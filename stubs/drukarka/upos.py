@@ -1,4 +1,4 @@
-"""Protokół UPOS drukarki zastępczej (stand-in, nie prawdziwa drukarka) dla sterownika z części 006.
+"""Protokół UPOS drukarki zastępczej (stand-in, nie prawdziwa drukarka) dla sterownika UPOS.
 
 Napisany z kodu sterownika (UPOS.cs: co wysyła i co odczytuje). Ramka polecenia to
 ESC MFB <kod> dane ESC MFE, pola danych dzielą ESC MFB1 i ESC MFB2; status rozszerzony to
